@@ -535,7 +535,6 @@ namespace EIPDIOUtility
             dtable.Columns.Clear();
             dtable.Rows.Clear();
 
-            dgv.DataSource = dtable;
 
             for (int i = 0; i < 15; i++)
             {
@@ -543,6 +542,12 @@ namespace EIPDIOUtility
                 myDataColumn.MaxLength = 2;
 
                 dtable.Columns.Add(myDataColumn);
+            }
+            // Mono's grid adds no column for a table column added after binding, so the table
+            // gets all its columns before it is bound.
+            dgv.DataSource = dtable;
+            for (int i = 0; i < 15; i++)
+            {
 
                 dgv.Columns[i].Width = 23;
                 dtable.Columns[i].MaxLength = 2;       
@@ -808,6 +813,16 @@ namespace EIPDIOUtility
         private void timerNOP_Tick(object sender, EventArgs e)
         {
             SendEncapsulation(EncapsulationCommands.Nop);
+        }
+
+        /// <summary>
+        /// Ends the Class 1 connection. This form opens none, so only the timers stop.
+        /// </summary>
+        private void buttonDisConnectForClass1_Click(object sender, EventArgs e)
+        {
+            timerSystem.Enabled = false;
+            timerNOP.Enabled = false;
+            eipConnectedState = ConnectedState.Unconnected;
         }
     }
 }

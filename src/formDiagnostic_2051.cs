@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Net.Sockets;
 using System.Net;
 using System.IO;
+using static EIPDIOUtility.EipEncapsulationPack;
 
 namespace EIPDIOUtility
 {
@@ -34,6 +35,12 @@ namespace EIPDIOUtility
 
         // Private member variables
         private string _ipAddress;
+        public enum ConnectedState : int
+        {
+            Unconnected = 0,
+            ExplictMessage = 1,
+            IOMessage = 2
+        }
         private ConnectedState eipConnectedState;
         private IPEndPoint eipIPEndPointTcp;
         private IPEndPoint eipIPEndPointUdp;
@@ -523,7 +530,6 @@ namespace EIPDIOUtility
             dtable.Columns.Clear();
             dtable.Rows.Clear();
 
-            dgv.DataSource = dtable;
             // A fixed 15-column by 66-row grid of string cells. MaxLength 2 limits each cell to
             // two characters, and sorting is turned off so rows keep their index order.
             for (int i = 0; i < 15; i++)
@@ -531,6 +537,12 @@ namespace EIPDIOUtility
                 DataColumn column = new DataColumn((i).ToString(), typeof(string));
                 column.MaxLength = 2;
                 dtable.Columns.Add(column);
+            }
+            // Mono's grid adds no column for a table column added after binding, so the table
+            // gets all its columns before it is bound.
+            dgv.DataSource = dtable;
+            for (int i = 0; i < 15; i++)
+            {
                 dgv.Columns[i].Width = 23;
                 dtable.Columns[i].MaxLength = 2;
                 dgv.Columns[i].SortMode = DataGridViewColumnSortMode.NotSortable;
@@ -741,6 +753,16 @@ namespace EIPDIOUtility
         private void timerNOP_Tick(object sender, EventArgs e)
         {
             SendEncapsulation(EncapsulationCommands.Nop);
+        }
+
+        /// <summary>
+        /// Ends the Class 1 connection. This form opens none, so only the timers stop.
+        /// </summary>
+        private void buttonDisConnectForClass1_Click(object sender, EventArgs e)
+        {
+            timerSystem.Enabled = false;
+            timerNOP.Enabled = false;
+            eipConnectedState = ConnectedState.Unconnected;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using UART_NET;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -36,6 +35,14 @@ namespace EIPDIOUtility
         {
             public UInt16 TypeID;
             public UInt16 Length;
+
+            public enum CommonPacketItemIDNumber : ushort
+            {
+                NullAddressItem = 0x00,
+                ConnectedAddressItem = 0xA1,
+                ConnectedDataItem = 0xB1,
+                UnconnectedDataItem = 0xB2
+            }
         };
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -231,6 +238,11 @@ namespace EIPDIOUtility
             public uint KeepaLiveTime;
         }
         #endregion
+
+        public enum GeneralStatusCode : uint
+        {
+            Success = 0
+        }
 
         public enum ConnectedState
         {

@@ -43,13 +43,6 @@ namespace EIPDIOUtility
 
         #region Eip
 
-        private enum ConnectedState : uint
-        {
-            Unconnected,
-
-            Established
-        }
-
         private ConnectedState eipConnectedState;
         private IPEndPoint eipIPEndPointTcp;
 
@@ -556,7 +549,6 @@ namespace EIPDIOUtility
             dtable.Columns.Clear();
             dtable.Rows.Clear();
 
-            dgv.DataSource = dtable;
             {
                 // Builds a fixed 15-column by 34-row grid of two-character text cells; the 34 rows
                 // agree with the input size of 34 set at load.
@@ -567,6 +559,12 @@ namespace EIPDIOUtility
                     // before and again after it is added.
                     Column.MaxLength = 2;
                     dtable.Columns.Add(Column);
+                }
+                // Mono's grid adds no column for a table column added after binding, so the table
+                // gets all its columns before it is bound.
+                dgv.DataSource = dtable;
+                for (int i = 0; i < 15; i++)
+                {
                     dgv.Columns[i].Width = 23;
                     dtable.Columns[i].MaxLength = 2;  //D-0
 
@@ -816,6 +814,16 @@ namespace EIPDIOUtility
             // Sends a bare NOP header with no reply expected, keeping the TCP session from going
             // idle.
             SendEncapsulation(EncapsulationCommands.Nop);
+        }
+
+        /// <summary>
+        /// Ends the Class 1 connection. This form opens none, so only the timers stop.
+        /// </summary>
+        private void buttonDisConnectForClass1_Click(object sender, EventArgs e)
+        {
+            timerSystem.Enabled = false;
+            timerNOP.Enabled = false;
+            eipConnectedState = ConnectedState.Unconnected;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using UART_NET;
 using System.IO;
 using System.Net.Sockets;
 using System.Net;
@@ -322,6 +321,59 @@ namespace EIPDIOUtility
             for (int i = 0; i < data.Length; i++)
             {
                 textBox.AppendText(data[i].ToString("X2") + " ");
+            }
+        }
+
+        private void ShowCIPResponseMessage(TextBox textBox, CIPResposeFormat CIPResponse)
+        {
+            textBox.AppendText("Reply Service: 0x" + CIPResponse.RService.ToString("X2") + "\r\n");
+            textBox.AppendText("General Status: 0x" + CIPResponse.GeneralStatus.ToString("X2") + "\r\n");
+            textBox.AppendText("Additional Status Size: " + CIPResponse.SizeofAdditionalStatus.ToString("D") + "(word)\r\n");
+        }
+
+        private void ShowSuccessfulForwardOpenResponseMessage(TextBox textBox, ForwardOpenResponseCommandSpecificData response, Byte[] applicationReply)
+        {
+            textBox.AppendText("O->T Connection ID: 0x" + response.O2TNetworkConnectionID.ToString("X8") + "\r\n");
+            textBox.AppendText("T->O Connection ID: 0x" + response.T2ONetworkConnectionID.ToString("X8") + "\r\n");
+            textBox.AppendText("Connection Serial Number: 0x" + response.ConnectionSerialNumber.ToString("X4") + "\r\n");
+            textBox.AppendText("Originator Vendor ID: 0x" + response.OVendorID.ToString("X4") + "\r\n");
+            textBox.AppendText("Originator Serial Number: 0x" + response.OSerialNumber.ToString("X8") + "\r\n");
+            textBox.AppendText("O->T API: " + response.O2TAPI.ToString("D") + "(us)\r\n");
+            textBox.AppendText("T->O API: " + response.T2OAPI.ToString("D") + "(us)\r\n");
+            textBox.AppendText("Application Reply Size: " + response.ApplicationReplySize.ToString("D") + "(word)\r\n");
+            textBox.AppendText("Application Reply: ");
+            ShowCommandSpecificData(textBox, applicationReply);
+            textBox.AppendText("\r\n");
+        }
+
+        private void ShowSuccessfulForwardCloseResponseMessage(TextBox textBox, ForwardCloseResponseCommandSpecificData response, Byte[] applicationReply)
+        {
+            textBox.AppendText("Connection Serial Number: 0x" + response.ConnectionSerialNumber.ToString("X4") + "\r\n");
+            textBox.AppendText("Originator Vendor ID: 0x" + response.OVendorID.ToString("X4") + "\r\n");
+            textBox.AppendText("Originator Serial Number: 0x" + response.OSerialNumber.ToString("X8") + "\r\n");
+            textBox.AppendText("Application Reply Size: " + response.ApplicationReplySize.ToString("D") + "(word)\r\n");
+            textBox.AppendText("Application Reply: ");
+            ShowCommandSpecificData(textBox, applicationReply);
+            textBox.AppendText("\r\n");
+        }
+
+        private void ShowUnsuccessfulForwardResponseMessage(TextBox textBox, UnsuccessfulForwardResponseCommandSpecificData response, String forward)
+        {
+            textBox.AppendText("Forward " + forward + " Failed\r\n");
+            textBox.AppendText("Connection Serial Number: 0x" + response.ConnectionSerialNumber.ToString("X4") + "\r\n");
+            textBox.AppendText("Originator Vendor ID: 0x" + response.OVendorID.ToString("X4") + "\r\n");
+            textBox.AppendText("Originator Serial Number: 0x" + response.OSerialNumber.ToString("X8") + "\r\n");
+            textBox.AppendText("Remaining Path Size: " + response.RemainingPathSize.ToString("D") + "(word)\r\n");
+        }
+
+        /// <summary>
+        /// Writes each input byte as two hex digits into the input table, 15 bytes a row.
+        /// </summary>
+        private void ShowInputData(Int32 size, Byte[] data)
+        {
+            for (Int32 i = 0; i < size; i++)
+            {
+                inDataTable.Rows[i / 15][i % 15] = data[i].ToString("X2");
             }
         }
         #endregion

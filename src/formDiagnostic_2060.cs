@@ -7,7 +7,6 @@ using System.Data;
 using System.Text;
 using System.Threading;
 using System.IO;
-using UART_Interface;
 using System.Runtime.CompilerServices;
 
 namespace EIPDIOUtility
@@ -336,12 +335,17 @@ namespace EIPDIOUtility
         {
             dtable.Columns.Clear();
             dtable.Rows.Clear();
-            dgv.DataSource = dtable;
             for (int i = 0; i < 15; i++)
             {
                 DataColumn myDataColumn = new DataColumn(i.ToString(), typeof(String));
                 myDataColumn.MaxLength = 2;
                 dtable.Columns.Add(myDataColumn);
+            }
+            // Mono's grid adds no column for a table column added after binding, so the table
+            // gets all its columns before it is bound.
+            dgv.DataSource = dtable;
+            for (int i = 0; i < 15; i++)
+            {
 
                 dgv.Columns[i].Width = 23;
                 dtable.Columns[i].MaxLength = 2;
@@ -789,6 +793,16 @@ namespace EIPDIOUtility
             // A Nop is sent on each tick. Send errors are ignored for this command, and no reply
             // is read.
             SendEncapsulation(EncapsulationCommands.Nop);
+        }
+
+        /// <summary>
+        /// Ends the Class 1 connection. This form opens none, so only the timers stop.
+        /// </summary>
+        private void buttonDisConnectForClass1_Click(object sender, EventArgs e)
+        {
+            timerSystem.Enabled = false;
+            timerNOP.Enabled = false;
+            eipConnectedState = ConnectedState.Unconnected;
         }
     }
 }
