@@ -117,11 +117,11 @@ namespace EIPDIOUtility
 
         public enum EncapsulationCommands : int
         {
-            Nop = 0,
-            RegisterSession = 1,
-            UnRegisterSession = 2,
-            SendRRData = 3,
-            SendUnitData = 4
+            Nop = 0x00,
+            RegisterSession = 0x65,
+            UnRegisterSession = 0x66,
+            SendRRData = 0x6F,
+            SendUnitData = 0x70
         }
         #endregion
 

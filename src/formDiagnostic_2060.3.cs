@@ -74,11 +74,11 @@ namespace EIPDIOUtility
         }
         public enum EncapsulationCommands
         {
-            Nop = 00,
-            RegisterSession = 01,
-            UnRegisterSession = 02,
-            SendRRData = 03,
-            SendUnitData = 04
+            Nop = 0x00,
+            RegisterSession = 0x65,
+            UnRegisterSession = 0x66,
+            SendRRData = 0x6F,
+            SendUnitData = 0x70
         }
 
         /// <summary>

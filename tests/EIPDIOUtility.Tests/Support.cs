@@ -90,9 +90,10 @@ namespace EIPDIOUtility.Tests
         /// </summary>
         public static Form Connect(MainForm main, string address = Module.Address)
         {
+            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
             main.tbIP.Text = address;
             Click(main, "btConnect_Click");
-            return Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Name.StartsWith("formDiagnostic_"));
+            return Application.OpenForms.Cast<Form>().Except(before).SingleOrDefault(f => f.Name.StartsWith("formDiagnostic_"));
         }
     }
 }

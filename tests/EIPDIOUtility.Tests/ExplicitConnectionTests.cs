@@ -1,0 +1,59 @@
+using System.Windows.Forms;
+using Xunit;
+
+namespace EIPDIOUtility.Tests
+{
+    /// <summary>
+    /// Job 4: the Class 3 buttons and the poll of timerSystem on the 2055 and 2060 forms.
+    /// </summary>
+    public class ExplicitConnectionTests
+    {
+        [Theory]
+        [InlineData("2055")]
+        [InlineData("2060")]
+        public void OpensPollsAndCloses(string model)
+        {
+            Module.Start("name=EIP-" + model + " test", "input=A1 B2 C3", "input_size=3");
+            using (MainForm main = new MainForm())
+            {
+                Form form = Ui.Connect(main);
+                TextBox response = Ui.Get<TextBox>(form, "tbxCIPResponse");
+                TextBox packet = Ui.Get<TextBox>(form, "tbxCommonPacket");
+
+                Assert.Empty(Ui.Answering(() => Ui.Click(form, "buttonClass3_Click")));
+                Assert.Equal("ExplictMessage", Ui.Get<object>(form, "eipConnectedState").ToString());
+                Assert.Contains("General Status: 0x00", response.Text);
+                Assert.Contains("O->T Connection ID: 0x", response.Text);
+                Assert.False(Ui.Get<GroupBox>(form, "gpClass1").Enabled);
+
+                Assert.Empty(Ui.Answering(() => Ui.Click(form, "timerSystem_Tick")));
+                Assert.Equal("Sequence Count: 1\r\nData: A1 B2 C3 ", packet.Text);
+                Assert.Empty(Ui.Answering(() => Ui.Click(form, "timerSystem_Tick")));
+                Assert.Equal("Sequence Count: 2\r\nData: A1 B2 C3 ", packet.Text);
+
+                Assert.Empty(Ui.Answering(() => Ui.Click(form, "buttonDisConnectForClass3_Click")));
+                Assert.Equal("Unconnected", Ui.Get<object>(form, "eipConnectedState").ToString());
+                Assert.Contains("Reply Service: 0xCE", response.Text);
+                Assert.True(Ui.Get<GroupBox>(form, "gpClass1").Enabled);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void NoModuleAtTheFormsAddressGivesMessageAndStaysUnconnected()
+        {
+            Module.Start("name=EIP-2060 test");
+            using (MainForm main = new MainForm())
+            {
+                Ui.Connect(main).Close();
+                formDiagnostic_2060 form = new formDiagnostic_2060("127.0.0.9");
+                form.mMainForm = main;
+                form.Show();
+                Assert.Single(Ui.Answering(() => Ui.Click(form, "buttonClass3_Click")));
+                Assert.Equal("Unconnected", Ui.Get<object>(form, "eipConnectedState").ToString());
+                Assert.True(Ui.Get<GroupBox>(form, "gpClass1").Enabled);
+                form.Close();
+            }
+        }
+    }
+}
