@@ -752,5 +752,168 @@ namespace EIPDIOUtility
 
         }
 
+        /// <summary>
+        /// Opens the cyclic I/O connection from the gpClass1 boxes: TCP connect, RegisterSession,
+        /// then a Class 1 Forward Open. On success timerSystem sends the outputs each RPI over UDP
+        /// and timerReceive reads the inputs.
+        /// </summary>
+        private void buttonClass1_Click(object sender, EventArgs e)
+        {
+            tbxCIPResponse.Text = "";
+            tbxCommonPacket.Text = "";
+            UInt16 itemCount = 0;
+            CommonPacketFormat noAddressCommonPacket = new CommonPacketFormat();
+            CommonPacketFormat dataCommonPacket = new CommonPacketFormat();
+            CIPRequestFormat CIPRequest = new CIPRequestFormat();
+            CIPResposeFormat CIPResponse = new CIPResposeFormat();
+            PathData classPathData = new PathData();
+            PathData InstancePathData = new PathData();
+            EncapsulationHeader encapsulationHeader = new EncapsulationHeader();
+            CommandSpecificData commandSpecificData = new CommandSpecificData();
+            ForwardOpenRequestCommandSpecificData forwardOpenRequestCommandSpecificData = new ForwardOpenRequestCommandSpecificData();
+            ForwardOpenResponseCommandSpecificData forwardOpenResponseCommandSpecificData = new ForwardOpenResponseCommandSpecificData();
+            UnsuccessfulForwardResponseCommandSpecificData unsuccessfulForwardResponseCommandSpecificData = new UnsuccessfulForwardResponseCommandSpecificData();
+            Int32 outputSize = Int32.Parse(tbxOutputSize.Text, System.Globalization.NumberStyles.Number);
+            Int32 inputSize = Int32.Parse(tbxInputSize.Text, System.Globalization.NumberStyles.Number);
+            UInt32 rpi = UInt32.Parse(tbxRPIc1.Text, System.Globalization.NumberStyles.Number);
+
+            eipIPEndPointTcp = new IPEndPoint(IPAddress.Parse(_ipAddress), 0xAF12);
+            try
+            {
+                eipSocketTcp = ConnectToserver(eipIPEndPointTcp, 100);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show(ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+            SendEncapsulation(EncapsulationCommands.RegisterSession);
+            if (eipEx == 1)
+            {
+                eipEx = 0;
+                System.Windows.Forms.MessageBox.Show("Register Session Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+
+            // Connection path, 4 words: class, instance, output point, input point.
+            SendMsgBufer = new Byte[] { 0x20, Byte.Parse(tbxConnectClass.Text), 0x24, Byte.Parse(tbxConnectInstance.Text),
+                0x2C, Byte.Parse(tbxOutputPoint.Text), 0x2C, Byte.Parse(tbxInputPoint.Text) };
+
+            forwardOpenRequestCommandSpecificData.ConnectionPathSize = 4;
+            // Client, Class 1, cyclic trigger.
+            forwardOpenRequestCommandSpecificData.TransportTypeTrigger = 0x01;
+            // Point to point, fixed size; the O->T size adds the 2-byte sequence count and the
+            // 4-byte run/idle header, the T->O size the sequence count alone.
+            forwardOpenRequestCommandSpecificData.O2TNetworkConnectionParameters = (UInt16)(0x4000 | (outputSize + 6));
+            forwardOpenRequestCommandSpecificData.T2ONetworkConnectionParameters = (UInt16)(0x4000 | (inputSize + 2));
+            // The RPI box is in milliseconds, the request in microseconds.
+            forwardOpenRequestCommandSpecificData.O2TRPI = rpi * 1000;
+            forwardOpenRequestCommandSpecificData.T2ORPI = rpi * 1000;
+            forwardOpenRequestCommandSpecificData.ConnectionTimeoutMultiplier = 0x02;
+            forwardOpenRequestCommandSpecificData.OSerialNumber = 1;
+            forwardOpenRequestCommandSpecificData.OVendorID = 187;
+            Random rd = new Random();
+            forwardOpenRequestCommandSpecificData.ConnectionSerialNumber = (UInt16)rd.Next();
+            eipConnectionSerialNumber = forwardOpenRequestCommandSpecificData.ConnectionSerialNumber;
+            forwardOpenRequestCommandSpecificData.T2ONetworkConnectionID = (UInt32)rd.Next();
+            eipT2ONetworkConnectionID = forwardOpenRequestCommandSpecificData.T2ONetworkConnectionID;
+            forwardOpenRequestCommandSpecificData.O2TNetworkConnectionID = forwardOpenRequestCommandSpecificData.T2ONetworkConnectionID + 1;
+            forwardOpenRequestCommandSpecificData.Time_out_tick = 0x0F0;  // 240 ticks
+            forwardOpenRequestCommandSpecificData.Time_tick = 10;
+            SendMsgBufer = Combine(forwardOpenRequestCommandSpecificData, SendMsgBufer);
+
+            InstancePathData.Segment = 0x24;
+            InstancePathData.Value = 0x001;
+            SendMsgBufer = Combine(InstancePathData, SendMsgBufer);
+            classPathData.Segment = 0x20;
+            classPathData.Value = 0x006;// Connection Manager
+            SendMsgBufer = Combine(classPathData, SendMsgBufer);
+            CIPRequest.Service = 0x054;
+            CIPRequest.PathSize = 0x002;
+            SendMsgBufer = Combine(CIPRequest, SendMsgBufer);
+
+            dataCommonPacket.TypeID = (UInt16)CommonPacketFormat.CommonPacketItemIDNumber.UnconnectedDataItem;
+            dataCommonPacket.Length = (UInt16)SendMsgBufer.Length;
+            SendMsgBufer = Combine(dataCommonPacket, SendMsgBufer);
+            noAddressCommonPacket.TypeID = (UInt16)CommonPacketFormat.CommonPacketItemIDNumber.NullAddressItem;
+            noAddressCommonPacket.Length = 0;
+            SendMsgBufer = Combine(noAddressCommonPacket, SendMsgBufer);
+            itemCount = (UInt16)2;
+            SendMsgBufer = Combine(itemCount, SendMsgBufer);
+
+            SendEncapsulation(EncapsulationCommands.SendRRData);
+            if (eipEx == 1)
+            {
+                eipEx = 0;
+                System.Windows.Forms.MessageBox.Show("SendRRData Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+
+            encapsulationHeader = (EncapsulationHeader)(BytesToStruct(ReceiveMsgBufer, encapsulationHeader.GetType()));
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(encapsulationHeader));
+            commandSpecificData = (CommandSpecificData)(BytesToStruct(ReceiveMsgBufer, commandSpecificData.GetType()));
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(commandSpecificData));
+            if ((encapsulationHeader.Command != (UInt16)(EncapsulationCommands.SendRRData))
+                || (encapsulationHeader.SessionHandle != eipSessionHandle)
+                || (encapsulationHeader.Status != (UInt32)GeneralStatusCode.Success)
+                || (encapsulationHeader.SenderContext != SenderContext)
+                || (encapsulationHeader.Options != (UInt32)0)
+                || (commandSpecificData.InterfaceHandle != (UInt16)0))
+            {
+                System.Windows.Forms.MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
+            itemCount = (UInt16)(BytesToStruct(ReceiveMsgBufer, itemCount.GetType()));
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(itemCount));
+            noAddressCommonPacket = (CommonPacketFormat)(BytesToStruct(ReceiveMsgBufer, noAddressCommonPacket.GetType()));
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(noAddressCommonPacket));
+            dataCommonPacket = (CommonPacketFormat)(BytesToStruct(ReceiveMsgBufer, dataCommonPacket.GetType()));
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(dataCommonPacket));
+            CIPResponse = (CIPResposeFormat)(BytesToStruct(ReceiveMsgBufer, CIPResponse.GetType()));
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(CIPResponse));
+            tbxCIPResponse.Text = "";
+            ShowCIPResponseMessage(tbxCIPResponse, CIPResponse);
+            if (CIPResponse.GeneralStatus == 0)
+            {
+                forwardOpenResponseCommandSpecificData = (ForwardOpenResponseCommandSpecificData)(BytesToStruct(ReceiveMsgBufer, forwardOpenResponseCommandSpecificData.GetType()));
+                ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(forwardOpenResponseCommandSpecificData));
+                // Each output frame is addressed with the O->T ID that the module chose.
+                eipO2TNetworkConnectionID = forwardOpenResponseCommandSpecificData.O2TNetworkConnectionID;
+                Int32 ApplicationReplyLength = Math.Min(forwardOpenResponseCommandSpecificData.ApplicationReplySize * 2, ReceiveMsgBufer.Length);
+                Byte[] ApplicationReply = new Byte[ApplicationReplyLength];
+                Buffer.BlockCopy(ReceiveMsgBufer, 0, ApplicationReply, 0, ApplicationReplyLength);
+                ShowSuccessfulForwardOpenResponseMessage(tbxCIPResponse, forwardOpenResponseCommandSpecificData, ApplicationReply);
+
+                // The module sends its inputs to port 2222 (0x8AE) of the address that this TCP
+                // session comes from. A receive waits at most one RPI, so three misses in a row
+                // mean three silent RPIs.
+                eipSocketUdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                eipSocketUdp.Bind(new IPEndPoint(((IPEndPoint)eipSocketTcp.LocalEndPoint).Address, 0x8AE));
+                eipSocketUdp.ReceiveTimeout = (Int32)rpi;
+                eipIPEndPointUdp = new IPEndPoint(IPAddress.Parse(_ipAddress), 0x8AE);
+                eipConnectionData = new Byte[outputSize];
+                eipConnectedState = ConnectedState.IOMessage;
+                eipSequenceNumber = 0;
+                eipTimeout = 0;
+                timerSystem.Interval = (Int32)rpi;
+                timerSystem.Enabled = true;
+                timerReceive.Enabled = true;
+                timerNOP.Enabled = true;
+                buttonClass1.Enabled = false;
+                tbxConnectClass.Enabled = false;
+                tbxConnectInstance.Enabled = false;
+                tbxOutputPoint.Enabled = false;
+                tbxInputPoint.Enabled = false;
+                tbxOutputSize.Enabled = false;
+                tbxInputSize.Enabled = false;
+                buttonDisConnectForClass1.Enabled = true;
+            }
+            else
+            {
+                unsuccessfulForwardResponseCommandSpecificData = (UnsuccessfulForwardResponseCommandSpecificData)(BytesToStruct(ReceiveMsgBufer, unsuccessfulForwardResponseCommandSpecificData.GetType()));
+                ShowUnsuccessfulForwardResponseMessage(tbxCIPResponse, unsuccessfulForwardResponseCommandSpecificData, "Open");
+            }
+        }
+
     }
 }

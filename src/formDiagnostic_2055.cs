@@ -817,10 +817,27 @@ namespace EIPDIOUtility
         }
 
         /// <summary>
-        /// Ends the Class 1 connection. This form opens none, so only the timers stop.
+        /// Ends the Class 1 connection: unregistering the session makes the module stop sending,
+        /// and the rest is undone as after three missed inputs. In any other state only the timers
+        /// stop; FormClosed shuts the TCP socket.
         /// </summary>
         private void buttonDisConnectForClass1_Click(object sender, EventArgs e)
         {
+            if (eipConnectedState == ConnectedState.IOMessage)
+            {
+                SendEncapsulation(EncapsulationCommands.UnRegisterSession);
+                eipSocketUdp.Close();
+                eipSocketTcp.Close();
+                buttonDisConnectForClass1.Enabled = false;
+                buttonClass1.Enabled = true;
+                timerReceive.Enabled = false;
+                tbxConnectClass.Enabled = true;
+                tbxConnectInstance.Enabled = true;
+                tbxOutputPoint.Enabled = true;
+                tbxInputPoint.Enabled = true;
+                tbxOutputSize.Enabled = true;
+                tbxInputSize.Enabled = true;
+            }
             timerSystem.Enabled = false;
             timerNOP.Enabled = false;
             eipConnectedState = ConnectedState.Unconnected;

@@ -802,6 +802,175 @@ namespace EIPDIOUtility
             }
         }
 
+        /// <summary>
+        /// Opens the cyclic I/O connection from the gpClass1 boxes: TCP connect, RegisterSession,
+        /// then a Class 1 Forward Open. On success timerSystem sends the outputs each RPI over UDP
+        /// and timerReceive reads the inputs.
+        /// </summary>
+        private void buttonClass1_Click(object sender, System.EventArgs e)
+        {
+            this.tbxCIPResponse.Text = "";
+            this.tbxCommonPacket.Text = "";
+            ushort itemC;
+            CommonPacketFormat addressCP = new CommonPacketFormat(), dataCP = new CommonPacketFormat();
+            CIPRequestFormat CIPRequest = new CIPRequestFormat();
+            CIPResposeFormat CIPResponse = new CIPResposeFormat();
+            PathData aClass = new PathData(), instance = new PathData();
+            EncapsulationHeader encapsulationHeaderResponse = new EncapsulationHeader();
+            CommandSpecificData commandSpecificDataResponse = new CommandSpecificData();
+            ForwardOpenRequestCommandSpecificData forwardOpenRequestCommandSpecificDataResquest = new ForwardOpenRequestCommandSpecificData();
+            ForwardOpenResponseCommandSpecificData forwardOpenResponseCommandSpecificDataResponse = new ForwardOpenResponseCommandSpecificData();
+            UnsuccessfulForwardResponseCommandSpecificData unsuccessfulForwardResponseCommandSpecificDataResponse = new UnsuccessfulForwardResponseCommandSpecificData();
+            int outputSize = int.Parse(tbxOutputSize.Text);
+            int inputSize = int.Parse(tbxInputSize.Text);
+            uint rpi = uint.Parse(tbxRPIc1.Text);
+
+            eipIPEndPointTcp = new IPEndPoint(IPAddress.Parse(_ipAddress), 44818);
+            try
+            {
+                eipSocketTcp = ConnectToserver(eipIPEndPointTcp, 100);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
+            }
+            SendEncapsulation(EncapsulationCommands.RegisterSession);
+            if (eipEx == 1)
+            {
+                eipEx = 0;
+                MessageBox.Show("Register Session Error", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
+            }
+
+            // Connection path, 4 words: class, instance, output point, input point.
+            SendMsgBufer = new byte[] { 0x20, byte.Parse(tbxConnectClass.Text), 0x24, byte.Parse(tbxConnectInstance.Text),
+                0x2C, byte.Parse(tbxOutputPoint.Text), 0x2C, byte.Parse(tbxInputPoint.Text) };
+
+            forwardOpenRequestCommandSpecificDataResquest.ConnectionPathSize = 4;
+            forwardOpenRequestCommandSpecificDataResquest.TransportTypeTrigger = 0x01;//Client, Class 1, Cyclic Trigger
+            // Point to point, fixed size; the O->T size adds the 2-byte sequence count and the
+            // 4-byte run/idle header, the T->O size the sequence count alone.
+            forwardOpenRequestCommandSpecificDataResquest.O2TNetworkConnectionParameters = (ushort)(0x4000 | (outputSize + 6));
+            forwardOpenRequestCommandSpecificDataResquest.T2ONetworkConnectionParameters = (ushort)(0x4000 | (inputSize + 2));
+            // The RPI box is in milliseconds, the request in microseconds.
+            forwardOpenRequestCommandSpecificDataResquest.O2TRPI = rpi * 1000;
+            forwardOpenRequestCommandSpecificDataResquest.T2ORPI = rpi * 1000;
+            forwardOpenRequestCommandSpecificDataResquest.ConnectionTimeoutMultiplier = 0x02;
+            forwardOpenRequestCommandSpecificDataResquest.OSerialNumber = 0x00000001;
+            forwardOpenRequestCommandSpecificDataResquest.OVendorID = 0xBB;
+            Random random = new Random();
+            forwardOpenRequestCommandSpecificDataResquest.ConnectionSerialNumber = (ushort)random.Next();
+            eipConnectionSerialNumber = forwardOpenRequestCommandSpecificDataResquest.ConnectionSerialNumber;
+            forwardOpenRequestCommandSpecificDataResquest.T2ONetworkConnectionID = (uint)random.Next();
+            eipT2ONetworkConnectionID = forwardOpenRequestCommandSpecificDataResquest.T2ONetworkConnectionID;
+            forwardOpenRequestCommandSpecificDataResquest.O2TNetworkConnectionID =
+                forwardOpenRequestCommandSpecificDataResquest.T2ONetworkConnectionID + 1;
+            forwardOpenRequestCommandSpecificDataResquest.Time_out_tick = 0xF0;
+            forwardOpenRequestCommandSpecificDataResquest.Time_tick = 10;
+            SendMsgBufer = Combine(forwardOpenRequestCommandSpecificDataResquest, SendMsgBufer);
+            instance.Segment = 0x24;
+            instance.Value = 0x01; // Instance 1
+            SendMsgBufer = Combine(instance, SendMsgBufer);
+            aClass.Segment = 0x20;
+            aClass.Value = 0x06; // Connection Manager Class
+            SendMsgBufer = Combine(aClass, SendMsgBufer);
+            CIPRequest.Service = 0x54;
+            CIPRequest.PathSize = 2;
+            SendMsgBufer = Combine(CIPRequest, SendMsgBufer);
+            //Data Type ID:UnconnectedData
+            dataCP.TypeID = 0xB2;
+            dataCP.Length = (ushort)SendMsgBufer.Length;
+            SendMsgBufer = Combine(dataCP, SendMsgBufer);
+            //Address Type ID:NullAddress
+            addressCP.TypeID = 0x00;
+            addressCP.Length = 0;
+            SendMsgBufer = Combine(addressCP, SendMsgBufer);
+            itemC = 0x02;
+            SendMsgBufer = Combine(itemC, SendMsgBufer);
+            SendEncapsulation(EncapsulationCommands.SendRRData);
+            if (eipEx == 1)
+            {
+                eipEx = 0;
+                MessageBox.Show("SendRRData Error", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
+            }
+
+            encapsulationHeaderResponse = (EncapsulationHeader)BytesToStruct(ReceiveMsgBufer, encapsulationHeaderResponse.GetType());
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(encapsulationHeaderResponse));
+            commandSpecificDataResponse = (CommandSpecificData)BytesToStruct(ReceiveMsgBufer, commandSpecificDataResponse.GetType());
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(commandSpecificDataResponse));
+            if (encapsulationHeaderResponse.Command != 0x006F ||
+                encapsulationHeaderResponse.SessionHandle != eipSessionHandle ||
+                encapsulationHeaderResponse.Status != 0 ||
+                encapsulationHeaderResponse.SenderContext != SenderContext ||
+                encapsulationHeaderResponse.Options != 0 ||
+                commandSpecificDataResponse.InterfaceHandle != 0)
+            {
+                MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK,
+                    MessageBoxIcon.Asterisk);
+                return;
+            }
+            itemC = (ushort)BytesToStruct(ReceiveMsgBufer, itemC.GetType());
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(itemC));
+            addressCP = (CommonPacketFormat)BytesToStruct(ReceiveMsgBufer, addressCP.GetType());
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(addressCP));
+            dataCP = (CommonPacketFormat)BytesToStruct(ReceiveMsgBufer, dataCP.GetType());
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(dataCP));
+            CIPResponse = (CIPResposeFormat)BytesToStruct(ReceiveMsgBufer, CIPResponse.GetType());
+            ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(CIPResponse));
+            tbxCIPResponse.Text = "";
+            ShowCIPResponseMessage(tbxCIPResponse, CIPResponse);
+            if (CIPResponse.GeneralStatus == 0)
+            {
+                forwardOpenResponseCommandSpecificDataResponse =
+                    (ForwardOpenResponseCommandSpecificData)
+                        BytesToStruct(ReceiveMsgBufer, forwardOpenResponseCommandSpecificDataResponse.GetType());
+                ReceiveMsgBufer = Separate(ReceiveMsgBufer,
+                    Marshal.SizeOf(forwardOpenResponseCommandSpecificDataResponse));
+                // Each output frame is addressed with the O->T ID that the module chose.
+                eipO2TNetworkConnectionID = forwardOpenResponseCommandSpecificDataResponse.O2TNetworkConnectionID;
+                int as_size = Math.Min(forwardOpenResponseCommandSpecificDataResponse.ApplicationReplySize * 2, ReceiveMsgBufer.Length);
+                byte[] as_bytes = new byte[as_size];
+                Buffer.BlockCopy(ReceiveMsgBufer, 0, as_bytes, 0, as_size);
+                ShowSuccessfulForwardOpenResponseMessage(tbxCIPResponse,
+                    forwardOpenResponseCommandSpecificDataResponse, as_bytes);
+
+                // The module sends its inputs to port 2222 of the address that this TCP session
+                // comes from. A receive waits at most one RPI, so three misses in a row mean three
+                // silent RPIs.
+                eipSocketUdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                eipSocketUdp.Bind(new IPEndPoint(((IPEndPoint)eipSocketTcp.LocalEndPoint).Address, 2222));
+                eipSocketUdp.ReceiveTimeout = (int)rpi;
+                eipIPEndPointUdp = new IPEndPoint(IPAddress.Parse(_ipAddress), 2222);
+                eipConnectionData = new byte[outputSize];
+                eipConnectedState = ConnectedState.IOMessage;
+                eipSequenceNumber = 0;
+                eipTimeout = 0;
+                this.timerSystem.Interval = (int)rpi;
+                this.timerSystem.Enabled = true;
+                this.timerReceive.Enabled = true;
+                this.timerNOP.Enabled = true;
+                this.buttonClass1.Enabled = false;
+                this.tbxConnectClass.Enabled = false;
+                this.tbxConnectInstance.Enabled = false;
+                this.tbxOutputPoint.Enabled = false;
+                this.tbxInputPoint.Enabled = false;
+                this.tbxOutputSize.Enabled = false;
+                this.tbxInputSize.Enabled = false;
+                this.buttonDisConnectForClass1.Enabled = true;
+            }
+            else
+            {
+                unsuccessfulForwardResponseCommandSpecificDataResponse =
+                    (UnsuccessfulForwardResponseCommandSpecificData)
+                        BytesToStruct(ReceiveMsgBufer,
+                            unsuccessfulForwardResponseCommandSpecificDataResponse.GetType());
+                ShowUnsuccessfulForwardResponseMessage(tbxCIPResponse,
+                    unsuccessfulForwardResponseCommandSpecificDataResponse, "Open");
+            }
+        }
+
         #endregion
     }
 }

@@ -796,10 +796,27 @@ namespace EIPDIOUtility
         }
 
         /// <summary>
-        /// Ends the Class 1 connection. This form opens none, so only the timers stop.
+        /// Ends the Class 1 connection: unregistering the session makes the module stop sending,
+        /// and the rest is undone as after three missed inputs. In any other state only the timers
+        /// stop; FormClosed shuts the TCP socket.
         /// </summary>
         private void buttonDisConnectForClass1_Click(object sender, EventArgs e)
         {
+            if (eipConnectedState == ConnectedState.IOMessage)
+            {
+                SendEncapsulation(EncapsulationCommands.UnRegisterSession);
+                this.eipSocketUdp.Close();
+                this.eipSocketTcp.Close();
+                this.buttonDisConnectForClass1.Enabled = false;
+                this.buttonClass1.Enabled = true;
+                this.timerReceive.Enabled = false;
+                this.tbxConnectClass.Enabled = true;
+                this.tbxConnectInstance.Enabled = true;
+                this.tbxOutputPoint.Enabled = true;
+                this.tbxInputPoint.Enabled = true;
+                this.tbxOutputSize.Enabled = true;
+                this.tbxInputSize.Enabled = true;
+            }
             timerSystem.Enabled = false;
             timerNOP.Enabled = false;
             eipConnectedState = ConnectedState.Unconnected;

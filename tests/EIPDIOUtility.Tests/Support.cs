@@ -35,6 +35,13 @@ namespace EIPDIOUtility.Tests
             }
             return device;
         }
+
+        /// <summary>Stops the stand-in; the next Start begins a new one.</summary>
+        public static void Stop()
+        {
+            device.Stop();
+            device = null;
+        }
     }
 
     static class Ui
