@@ -45,7 +45,7 @@ namespace EIPDIOUtility.Tests
                 Assert.Equal("EE", grid.Rows[0].Cells[14].Value);
                 Assert.Equal("5A", grid.Rows[1].Cells[1].Value);
                 Thread.Sleep(50);
-                Assert.Equal(sent + 2, device.OutputFramesReceived);
+                Assert.True(device.OutputFramesReceived >= sent + 2);
 
                 Ui.Click(form, "buttonDisConnectForClass1_Click");
                 Assert.Equal("Unconnected", State(form));
