@@ -17,7 +17,7 @@ namespace EIPDIOUtility
         public TcpSocketHoster mTcpSocketHoster = new TcpSocketHoster();
 
         private Label labIP;
-        public TextBox tbIP;
+        private TextBox tbIP;
         private Button btConnect;
         private Button btDownload;
 

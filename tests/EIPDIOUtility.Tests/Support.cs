@@ -98,7 +98,7 @@ namespace EIPDIOUtility.Tests
         public static Form Connect(MainForm main, string address = Module.Address)
         {
             List<Form> before = Application.OpenForms.Cast<Form>().ToList();
-            main.tbIP.Text = address;
+            Get<TextBox>(main, "tbIP").Text = address;
             Click(main, "btConnect_Click");
             return Application.OpenForms.Cast<Form>().Except(before).SingleOrDefault(f => f.Name.StartsWith("formDiagnostic_"));
         }
