@@ -158,9 +158,11 @@ namespace EIPDIOUtility
 
         private void btDownload_Click(object sender, EventArgs e)
         {
-            Update update = new Update();
-            update.mMainForm = this;
-            update.ShowDialog(this);
+            using (Update update = new Update())
+            {
+                update.mMainForm = this;
+                update.ShowDialog(this);
+            }
         }
     }
 }

@@ -61,8 +61,10 @@ namespace EIPDIOUtility.Tests
             using (MainForm main = new MainForm())
             {
                 Ui.Connect(main).Close();
+                Update seen = null;
                 List<string> texts = OpenDownload(main, update =>
                 {
+                    seen = update;
                     Assert.Equal("02.00.00.AB.CD.EF", string.Join(".", Enumerable.Range(0, 6).Select(i => Ui.Get<TextBox>(update, "tbMAC" + i).Text)));
 
                     Assert.True(Swallowed(update, "tbIP0_KeyPress", 'a'));
@@ -81,6 +83,8 @@ namespace EIPDIOUtility.Tests
                     Ui.Click(update, "btProgram_Click");
                 });
                 Assert.Equal(new[] { "Please select the firmware file location." }, texts);
+                // Mono finalizes an undisposed dialog off the UI thread and dies laying out its owner.
+                Assert.True(seen.IsDisposed);
             }
         }
 
