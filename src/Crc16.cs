@@ -11,8 +11,8 @@ namespace EIPDIOUtility
         {
             ushort crcValue = 0xFFFF;
 
-            // Stops at index len, not at beginIdx + len. An empty range returns 0xFFFF.
-            for (int i = beginIdx; i < len; i++)
+            // Covers len bytes from beginIdx. An empty range returns 0xFFFF.
+            for (int i = beginIdx; i < beginIdx + len; i++)
             {
                 crcValue = (ushort)(datas[i] ^ crcValue);
                 for (int j = 0; j < 8; j++)

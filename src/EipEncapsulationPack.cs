@@ -415,8 +415,8 @@ namespace EIPDIOUtility
                         // on top: 8 + 76 = 84.
                         mDataCommonPacketFormat.Length = 0x08;
                         // data must hold at least one byte, since its first byte picks the
-                        // payload. 0x32 sends data as it is; 0x33 and 0x99 append the
-                        // configuration block with a fresh checksum.
+                        // payload. 0x33 and 0x99 append the configuration block with a fresh
+                        // checksum; 0x32 and any other request send data as it is.
                         switch (data[0])
                         {
                             case 0x32:
@@ -448,6 +448,7 @@ namespace EIPDIOUtility
                                 }
                                 break;
                             default:
+                                mSendMsgBufer = Combine((object)mDataCommonPacketFormat, data);
                                 break;
                         }
                         // From here the packet is built back to front, each step prepending its
