@@ -804,6 +804,7 @@ namespace EIPDIOUtility
             {
 
             }
+            finally { eipSocketTcp?.Close(); }
         }
 
         /// <summary>

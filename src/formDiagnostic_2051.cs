@@ -744,6 +744,7 @@ namespace EIPDIOUtility
                 eipSocketTcp.Close();
             }
             catch { }
+            finally { eipSocketTcp?.Close(); }
         }
 
         /// <summary>

@@ -69,6 +69,7 @@ namespace EIPDIOUtility
                         }
                         return;
                     }
+                    eipTimeout = 0;
 
                     // Reading the header struct needs at least 24 bytes; a shorter reply would
                     // make BytesToStruct read past the data.
@@ -419,26 +420,32 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 System.Windows.Forms.MessageBox.Show("Register Session Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                eipSocketTcp.Close();
                 return;
             }
 
             //Class
             CIPRequest.PathSize = 0;
             // PathSize counts words. The request template built next is saved in
-            // ExplictMessageBuffer and reused unchanged on every poll.
+            // ExplictMessageBuffer and reused unchanged on every poll: Get_Attribute_Single of
+            // the input data (attribute 3) of the assembly that the Class 1 boxes name.
+            CIPRequest.Service = 0x0E;
             CIPRequest.PathSize++;
             classPathData.Segment = 0x20;
+            classPathData.Value = Byte.Parse(tbxConnectClass.Text);
             SendMsgBufer = StructToBytes(classPathData);
 
             //Instance
             CIPRequest.PathSize++;
             InstancePathData.Segment = 0x24;
+            InstancePathData.Value = Byte.Parse(tbxInputPoint.Text);
 
             SendMsgBufer = Combine(SendMsgBufer, InstancePathData);
             CIPRequest.PathSize++;
 
             //Connection Path
             otherPathData.Segment = 0x30;
+            otherPathData.Value = 0x03;
             SendMsgBufer = Combine(SendMsgBufer, otherPathData);
 
             // Prepending the request header puts the service and path size before the path
@@ -517,6 +524,7 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 System.Windows.Forms.MessageBox.Show("SendRRData Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                eipSocketTcp.Close();
                 return;
             }
 
@@ -534,6 +542,7 @@ namespace EIPDIOUtility
                 || (commandSpecificData.InterfaceHandle != (UInt16)0))
             {
                 System.Windows.Forms.MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                eipSocketTcp.Close();
                 return;
             }
             itemCount = (UInt16)(BytesToStruct(ReceiveMsgBufer, itemCount.GetType()));
@@ -558,6 +567,7 @@ namespace EIPDIOUtility
                 if (ApplicationReplyLength < 0 || ApplicationReplyLength > ReceiveMsgBufer.Length)
                 {
                     System.Windows.Forms.MessageBox.Show("Response Length Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    eipSocketTcp.Close();
                     return;
                 }
                 Byte[] ApplicationReply = new Byte[ApplicationReplyLength];
@@ -586,6 +596,7 @@ namespace EIPDIOUtility
                 unsuccessfulForwardResponseCommandSpecificData = (UnsuccessfulForwardResponseCommandSpecificData)(BytesToStruct(ReceiveMsgBufer, unsuccessfulForwardResponseCommandSpecificData.GetType()));
                 ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(unsuccessfulForwardResponseCommandSpecificData));
                 ShowUnsuccessfulForwardResponseMessage(tbxCIPResponse, unsuccessfulForwardResponseCommandSpecificData, "Open");
+                eipSocketTcp.Close();
             }
 
 
@@ -737,7 +748,8 @@ namespace EIPDIOUtility
             {
                 SendEncapsulation(EncapsulationCommands.UnRegisterSession);
                 // Shutdown, Disconnect and Close run in this order so the peer sees an orderly
-                // close; an error from the remote side closing first is ignored.
+                // close; an error from the remote side closing first is ignored, and the socket
+                // is closed all the same.
                 try
                 {
                     eipSocketTcp.Shutdown(SocketShutdown.Both);
@@ -747,6 +759,10 @@ namespace EIPDIOUtility
                 catch (Exception)
                 {
                     // I don't care this exception.
+                }
+                finally
+                {
+                    eipSocketTcp.Close();
                 }
             }
 
@@ -792,6 +808,7 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 System.Windows.Forms.MessageBox.Show("Register Session Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                eipSocketTcp.Close();
                 return;
             }
 
@@ -846,6 +863,7 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 System.Windows.Forms.MessageBox.Show("SendRRData Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                eipSocketTcp.Close();
                 return;
             }
 
@@ -861,6 +879,7 @@ namespace EIPDIOUtility
                 || (commandSpecificData.InterfaceHandle != (UInt16)0))
             {
                 System.Windows.Forms.MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                eipSocketTcp.Close();
                 return;
             }
             itemCount = (UInt16)(BytesToStruct(ReceiveMsgBufer, itemCount.GetType()));
@@ -912,6 +931,7 @@ namespace EIPDIOUtility
             {
                 unsuccessfulForwardResponseCommandSpecificData = (UnsuccessfulForwardResponseCommandSpecificData)(BytesToStruct(ReceiveMsgBufer, unsuccessfulForwardResponseCommandSpecificData.GetType()));
                 ShowUnsuccessfulForwardResponseMessage(tbxCIPResponse, unsuccessfulForwardResponseCommandSpecificData, "Open");
+                eipSocketTcp.Close();
             }
         }
 

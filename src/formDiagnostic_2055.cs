@@ -799,7 +799,8 @@ namespace EIPDIOUtility
             try
             {
                 // Every close step is in one try; if the socket was never created or is already
-                // closed, the exception is swallowed and the later steps are skipped.
+                // closed, the exception is swallowed and the later steps are skipped, but finally
+                // still closes the socket.
                 eipSocketTcp.Shutdown(SocketShutdown.Both);
                 eipSocketTcp.Disconnect(false);
                 eipSocketTcp.Close();
@@ -807,6 +808,7 @@ namespace EIPDIOUtility
             catch 
             {
             }
+            finally { eipSocketTcp?.Close(); }
         }
 
         private void timerNOP_Tick(object sender, EventArgs e)

@@ -76,6 +76,7 @@ namespace EIPDIOUtility
                         }
                         return;
                     }
+                    eipTimeout = 0;
                     // 24 bytes is the minimum needed to hold the encapsulation header read below.
                     // A shorter reply is reported, and the next tick retries.
                     if (ReceiveMsgBufer.Length < 24)
@@ -416,14 +417,20 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 MessageBox.Show("Register Session Error", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                eipSocketTcp.Close();
                 return;
             }
-            // The following code constructs the path of the cyclic explicit message
+            // The following code constructs the path of the cyclic explicit message:
+            // Get_Attribute_Single of the input data (attribute 3) of the assembly that the
+            // Class 1 boxes name.
+            CIPRequest.Service = 0x0E;
             CIPRequest.PathSize = 0;
             //Add class segment into the packet
             CIPRequest.PathSize++;
             key.Segment = 0x20; // indicater of 8 bit class ID
+            key.Value = Byte.Parse(tbxConnectClass.Text);
             aClass.Segment = 0x24;
+            aClass.Value = Byte.Parse(tbxInputPoint.Text);
             SendMsgBufer = StructToBytes(key); // Convert the struct to byte[] format, with unit of bytes
             //----------------------------------------------
             // Then insert the aClass
@@ -433,6 +440,7 @@ namespace EIPDIOUtility
             //Add instance into the packet
             CIPRequest.PathSize++;//add one word
             instance.Segment = 0x30;
+            instance.Value = 0x03;
             SendMsgBufer = Combine(SendMsgBufer, instance);
             //----------------------------------------------
             // Insert the CIP Request Path Size
@@ -512,6 +520,7 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 MessageBox.Show("SendRRData Error", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                eipSocketTcp.Close();
                 return;
             }
 
@@ -535,6 +544,7 @@ namespace EIPDIOUtility
             {
                 MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk);
+                eipSocketTcp.Close();
                 return;
             }
             // Convert ReceiveMsgBufer to itemC, addressCP, dataCP and check
@@ -570,6 +580,7 @@ namespace EIPDIOUtility
                 {
                     MessageBox.Show("Response CIP Length Error", "", MessageBoxButtons.OK,
                         MessageBoxIcon.Asterisk);
+                    eipSocketTcp.Close();
                     return;
                 }
                 // For a zero size an empty array is still passed on, so the display routine never
@@ -612,6 +623,7 @@ namespace EIPDIOUtility
                     Marshal.SizeOf(unsuccessfulForwardResponseCommandSpecificDataResponse));
                 ShowUnsuccessfulForwardResponseMessage(tbxCIPResponse,
                     unsuccessfulForwardResponseCommandSpecificDataResponse, "Open");
+                eipSocketTcp.Close();
             }
         }
 
@@ -788,7 +800,8 @@ namespace EIPDIOUtility
             if (k)
             {
                 // Shutdown, disconnect and close can throw on a socket that is already closed.
-                // Those errors are ignored, so the click always finishes.
+                // Those errors are ignored, so the click always finishes, and finally closes the
+                // socket all the same.
                 SendEncapsulation(EncapsulationCommands.UnRegisterSession);
                 try
                 {
@@ -798,6 +811,10 @@ namespace EIPDIOUtility
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    this.eipSocketTcp.Close();
                 }
             }
         }
@@ -840,6 +857,7 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 MessageBox.Show("Register Session Error", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                eipSocketTcp.Close();
                 return;
             }
 
@@ -893,6 +911,7 @@ namespace EIPDIOUtility
             {
                 eipEx = 0;
                 MessageBox.Show("SendRRData Error", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                eipSocketTcp.Close();
                 return;
             }
 
@@ -909,6 +928,7 @@ namespace EIPDIOUtility
             {
                 MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK,
                     MessageBoxIcon.Asterisk);
+                eipSocketTcp.Close();
                 return;
             }
             itemC = (ushort)BytesToStruct(ReceiveMsgBufer, itemC.GetType());
@@ -968,6 +988,7 @@ namespace EIPDIOUtility
                             unsuccessfulForwardResponseCommandSpecificDataResponse.GetType());
                 ShowUnsuccessfulForwardResponseMessage(tbxCIPResponse,
                     unsuccessfulForwardResponseCommandSpecificDataResponse, "Open");
+                eipSocketTcp.Close();
             }
         }
 

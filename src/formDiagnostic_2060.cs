@@ -783,9 +783,11 @@ namespace EIPDIOUtility
             timerConnect.Enabled = false;
             buttonDisConnectForClass1_Click(sender, e);
             // Each teardown step can throw, for example when the socket was never connected or is
-            // already closed. The single empty catch skips whatever steps remain after a failure.
+            // already closed. The single empty catch skips whatever steps remain after a failure,
+            // and finally still closes the socket.
             try { eipSocketTcp.Shutdown(SocketShutdown.Both); eipSocketTcp.Disconnect(false); eipSocketTcp.Close(); }
             catch { }
+            finally { eipSocketTcp?.Close(); }
         }
 
         private void timerNOP_Tick(object sender, EventArgs e)

@@ -443,8 +443,10 @@ namespace EipDevice
         }
 
         /// <summary>
-        /// Answers SendUnitData on an open Class 3 connection with the echoed sequence count, a
-        /// success reply to the request's service and the input bytes. Other requests get no answer.
+        /// Answers SendUnitData on an open Class 3 connection with the echoed sequence count and a
+        /// reply to the request: Get_Attribute_Single (0x0E) of class 4, the input point's instance,
+        /// attribute 3 gets the input bytes; another path gets status 0x05, another service 0x08.
+        /// Requests on no open connection get no answer.
         /// </summary>
         private byte[] Connected(byte[] request, uint session, List<Connection> connections)
         {
@@ -454,7 +456,10 @@ namespace EipDevice
                 return null;
             byte[] count = request.Skip(44).Take(2).ToArray();
             byte service = request[46];
-            byte[] data = Concat(count, new byte[] { (byte)(service | 0x80), 0, 0, 0 }, InputData());
+            byte[] path = request.Skip(48).Take(request[47] * 2).ToArray();
+            bool input = path.SequenceEqual(new byte[] { 0x20, 4, 0x24, (byte)Number("input_point"), 0x30, 3 });
+            byte status = service != 0x0E ? (byte)0x08 : input ? (byte)0 : (byte)0x05;
+            byte[] data = Concat(count, new byte[] { (byte)(service | 0x80), 0, status, 0 }, status == 0 ? InputData() : new byte[0]);
             return Frame(0x70, session, request, Items(0xA1, BitConverter.GetBytes(connection.T2OId), 0xB1, data));
         }
     }

@@ -74,6 +74,7 @@ namespace EIPDIOUtility.Tests
                 Assert.Contains("General Status: 0x01", response);
                 Assert.Contains("Forward Open Failed", response);
                 Assert.True(Ui.Get<Button>(form, "buttonClass1").Enabled);
+                Assert.Throws<System.ObjectDisposedException>(() => Ui.Get<System.Net.Sockets.Socket>(form, "eipSocketTcp").Available);
                 form.Close();
             }
         }

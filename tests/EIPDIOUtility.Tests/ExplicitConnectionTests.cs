@@ -1,3 +1,5 @@
+using System;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Xunit;
 
@@ -36,6 +38,33 @@ namespace EIPDIOUtility.Tests
                 Assert.Contains("Reply Service: 0xCE", response.Text);
                 Assert.True(Ui.Get<GroupBox>(form, "gpClass1").Enabled);
                 form.Close();
+            }
+        }
+
+        [Theory]
+        [InlineData("2055")]
+        [InlineData("2060")]
+        public void OnlyFiveMissesInARowEndThePollAndClosingReleasesABrokenLink(string model)
+        {
+            Module.Start("name=EIP-" + model + " test");
+            using (MainForm main = new MainForm())
+            {
+                Form form = Ui.Connect(main);
+                Ui.Click(form, "buttonClass3_Click");
+                object id = Ui.Get<object>(form, "eipO2TNetworkConnectionID");
+                // The module answers no poll on a connection that it does not hold.
+                Action misses = () => { Ui.Set(form, "eipO2TNetworkConnectionID", 0u); Ui.Click(form, "timerSystem_Tick"); Ui.Set(form, "eipO2TNetworkConnectionID", id); };
+                for (int miss = 0; miss < 4; miss++)
+                    misses();
+                Ui.Click(form, "timerSystem_Tick");
+                misses();
+                Assert.Equal("ExplictMessage", Ui.Get<object>(form, "eipConnectedState").ToString());
+
+                Module.Stop();
+                for (int tick = 0; tick < 3; tick++)
+                    Ui.Click(form, "timerSystem_Tick");
+                form.Close();
+                Assert.Throws<ObjectDisposedException>(() => Ui.Get<Socket>(form, "eipSocketTcp").Available);
             }
         }
 

@@ -53,6 +53,11 @@ namespace EIPDIOUtility.Tests
             return (T)owner.GetType().GetField(field, Members).GetValue(owner);
         }
 
+        public static void Set(object owner, string field, object value)
+        {
+            owner.GetType().GetField(field, Members).SetValue(owner, value);
+        }
+
         public static object Call(object owner, string method, params object[] args)
         {
             try
