@@ -102,6 +102,7 @@ namespace EIPDIOUtility
             {
                 tbFileDialog.Text = openFileDialog.FileName;
             }
+            openFileDialog.Dispose();
        }
 
         #region tbIP

@@ -210,9 +210,10 @@ namespace EIPDIOUtility
                 // timeoutMs, instead of waiting for the operating system's own TCP connect
                 // timeout.
                 socket.Blocking = false;
-                // If Connect completes at once, the socket is returned still in non-blocking mode.
-                // Only the delayed path below switches it back to blocking.
+                // If Connect completes at once, the socket is put back into blocking mode here, as
+                // the delayed path below does.
                 socket.Connect(endPoint);
+                socket.Blocking = true;
                 return socket;
             }
             catch (SocketException exception)
@@ -736,7 +737,7 @@ namespace EIPDIOUtility
                 gB_SV.Height = 21;
             }
 
-            tBSD.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Safe_Delay.ToString();
+            tBSD.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData_2042.Safe_Delay.ToString();
             // Values of 0 and 1 use the singular "second". Larger values use "seconds".
             if (mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData_2042.Safe_Delay <= 1)
                 tBSD_.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData_2042.Safe_Delay.ToString() + " second";

@@ -227,6 +227,7 @@ namespace EIPDIOUtility
                 // A non-blocking connect almost never finishes at once, so the usual path is the
                 // SocketException below, not this return.
                 mSocket.Blocking = false; mSocket.Connect(endPoint);
+                mSocket.Blocking = true;
                 return mSocket;
             }
             catch (SocketException se)

@@ -673,7 +673,7 @@ namespace EIPDIOUtility
                         DisConnectBPR = false;
                         System.Windows.Forms.MessageBox.Show("SendRRData Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         eipEx = 0;
-                        return;
+                        break;
                     }
                     encapsulationHeader = (EncapsulationHeader)(BytesToStruct(ReceiveMsgBufer, encapsulationHeader.GetType()));
                     ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(encapsulationHeader));
@@ -689,7 +689,7 @@ namespace EIPDIOUtility
                     {
                         DisConnectBPR = false;
                         System.Windows.Forms.MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        return;
+                        break;
                     }
                     itemCount = (UInt16)(BytesToStruct(ReceiveMsgBufer, itemCount.GetType()));
                     ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(itemCount));
@@ -715,7 +715,7 @@ namespace EIPDIOUtility
                         {
                             DisConnectBPR = false;
                             System.Windows.Forms.MessageBox.Show("Response Length Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                            return;
+                            break;
                         }
                         Byte[] ApplicationReply = new Byte[ApplicationReplyLength];
                         if (ApplicationReplyLength > 0)

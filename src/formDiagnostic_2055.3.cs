@@ -233,9 +233,9 @@ namespace EIPDIOUtility
             [FieldOffset(0)]
             public uint On_Off;
             [FieldOffset(4)]
-            public uint KeepaLiveInterval;
-            [FieldOffset(8)]
             public uint KeepaLiveTime;
+            [FieldOffset(8)]
+            public uint KeepaLiveInterval;
         }
         #endregion
 

@@ -230,8 +230,9 @@ namespace EIPDIOUtility
                 socket.Blocking = false;
 
                 // On a non-blocking socket this rarely completes at once; the success path here
-                // returns a socket that is still non-blocking, unlike the path through the catch.
+                // restores blocking mode, like the path through the catch.
                 socket.Connect(endPoint);
+                socket.Blocking = true;
 
                 return socket;
             }

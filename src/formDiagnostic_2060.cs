@@ -38,6 +38,7 @@ namespace EIPDIOUtility
             {
                 sock.Blocking = false;
                 sock.Connect(endPoint);
+                sock.Blocking = true;
                 return sock;
             }
 
