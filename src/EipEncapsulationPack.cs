@@ -359,7 +359,7 @@ namespace EIPDIOUtility
             {
                 case EncapsulationCommands.Nop:
                     {
-                        mEncapsulationHeader.Command = 0x00;
+                        mEncapsulationHeader.Command = (ushort)EncapsulationCommands.Nop;
                         mEncapsulationHeader.Length = 0x00;
                         mEncapsulationHeader.SessionHandle = 0x00;
                         mEncapsulationHeader.Status = 0x00;
@@ -370,7 +370,7 @@ namespace EIPDIOUtility
                     break;
                 case EncapsulationCommands.ListIdentity:
                     {
-                        mEncapsulationHeader.Command = 0x63;
+                        mEncapsulationHeader.Command = (ushort)EncapsulationCommands.ListIdentity;
                         mEncapsulationHeader.Length = 0x00;
                         mEncapsulationHeader.SessionHandle = 0x00;
                         mEncapsulationHeader.Status = 0x00;
@@ -383,7 +383,7 @@ namespace EIPDIOUtility
                     {
                         mSessionCommandSpecificData.ProtocolVersion = 0x01;
                         mSessionCommandSpecificData.OptionFlags = 0x00;
-                        mEncapsulationHeader.Command = 0x65;
+                        mEncapsulationHeader.Command = (ushort)EncapsulationCommands.RegisterSession;
                         mEncapsulationHeader.Length = 0x04;
                         // The handle is zero because the device assigns it. ReceiveEncapsulation
                         // keeps the one in the reply for later requests.
@@ -396,7 +396,7 @@ namespace EIPDIOUtility
                     break;
                 case EncapsulationCommands.UnRegisterSession:
                     {
-                        mEncapsulationHeader.Command = 0x66;
+                        mEncapsulationHeader.Command = (ushort)EncapsulationCommands.UnRegisterSession;
                         mEncapsulationHeader.Length = 0x00;
                         // Uses the handle stored from a successful RegisterSession reply. It stays
                         // 0 until then.
@@ -464,7 +464,7 @@ namespace EIPDIOUtility
                         // 0x400 = 1024.
                         mCommandSpecificData.Timeout = 0x400;
                         mSendMsgBufer = Combine((object)mCommandSpecificData, mSendMsgBufer);
-                        mEncapsulationHeader.Command = 0x6F;
+                        mEncapsulationHeader.Command = (ushort)EncapsulationCommands.SendRRData;
                         // Length counts everything after the 24-byte header. With 8 bytes of data
                         // and a configuration block: 4 + 8 + 76 for the data item, + 4 address
                         // item, + 2 item count, + 6 command data = 100, so 124 bytes are sent.
@@ -483,7 +483,7 @@ namespace EIPDIOUtility
                         // Data is placed straight after the command specific data, so the caller
                         // supplies the item count and items.
                         mSendMsgBufer = Combine((object)mCommandSpecificData, data);
-                        mEncapsulationHeader.Command = 0x70;
+                        mEncapsulationHeader.Command = (ushort)EncapsulationCommands.SendUnitData;
                         mEncapsulationHeader.Length = Convert.ToUInt16(mSendMsgBufer.Length);
                         mEncapsulationHeader.SessionHandle = mSessionHandle;
                         mEncapsulationHeader.Status = 0x00;
@@ -529,7 +529,7 @@ namespace EIPDIOUtility
 
                         // The reply must echo the request field for field, including the zero
                         // sender context that RegisterSession sends.
-                        if ((mEncapsulationHeader.Command == 0x65) && (mEncapsulationHeader.Length == 0x04) && (mEncapsulationHeader.Status == 0x00) && (mEncapsulationHeader.SenderContext == 0x00) && (mEncapsulationHeader.Options == 0x00)
+                        if ((mEncapsulationHeader.Command == (ushort)EncapsulationCommands.RegisterSession) && (mEncapsulationHeader.Length == 0x04) && (mEncapsulationHeader.Status == 0x00) && (mEncapsulationHeader.SenderContext == 0x00) && (mEncapsulationHeader.Options == 0x00)
                              && (mSessionCommandSpecificData.ProtocolVersion == 0x01) && (mSessionCommandSpecificData.OptionFlags == 0x00))
                         {
                             mSessionHandle = mEncapsulationHeader.SessionHandle;
@@ -560,7 +560,7 @@ namespace EIPDIOUtility
                         Buffer.BlockCopy(rxbuf, 0x00, Data, 0x00, mListIdentityData.NameLength);
                         rxbuf = Separate(rxbuf, mListIdentityData.NameLength);
 
-                        if ((mEncapsulationHeader.Command != 0x63) || (mEncapsulationHeader.SessionHandle != 0x00) || (mEncapsulationHeader.Status != 0x00) ||
+                        if ((mEncapsulationHeader.Command != (ushort)EncapsulationCommands.ListIdentity) || (mEncapsulationHeader.SessionHandle != 0x00) || (mEncapsulationHeader.Status != 0x00) ||
                             (mEncapsulationHeader.SenderContext != 0x00) || (mEncapsulationHeader.Options != 0x00))
                         {
                             mResult = false;
@@ -577,7 +577,7 @@ namespace EIPDIOUtility
                         mCommandSpecificData = (CommandSpecificData)BytesToStruct(rxbuf, mCommandSpecificData.GetType());
                         rxbuf = Separate(rxbuf, Marshal.SizeOf(mCommandSpecificData));
 
-                        if ((mEncapsulationHeader.Command == 0x6F) && (mEncapsulationHeader.SessionHandle == mSessionHandle) && (mEncapsulationHeader.Status == 0x00) &&
+                        if ((mEncapsulationHeader.Command == (ushort)EncapsulationCommands.SendRRData) && (mEncapsulationHeader.SessionHandle == mSessionHandle) && (mEncapsulationHeader.Status == 0x00) &&
                             (mEncapsulationHeader.SenderContext == mSenderContext) && (mEncapsulationHeader.Options == 0x00) && (mCommandSpecificData.InterfaceHandle == 0x00) &&
                             (mCommandSpecificData.Timeout == 0x00))
                         {

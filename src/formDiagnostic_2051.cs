@@ -367,7 +367,7 @@ namespace EIPDIOUtility
             {
                 case EncapsulationCommands.Nop:
                     {
-                        header.Command = 0x0000;
+                        header.Command = (ushort)EncapsulationCommands.Nop;
                         // Nop has no data after the header, and no reply is read, so a send error
                         // is dropped without a trace.
                         header.Length = 0;
@@ -391,7 +391,7 @@ namespace EIPDIOUtility
                         SessionCommandSpecificData.ProtocolVersion = 1;
                         SessionCommandSpecificData.OptionFlags = 0;
 
-                        header.Command = 0x0065;
+                        header.Command = (ushort)EncapsulationCommands.RegisterSession;
                         // Length counts only the bytes after the header. The reply check below
                         // expects the same 4.
                         header.Length = 4;
@@ -413,7 +413,7 @@ namespace EIPDIOUtility
                             // The session handle is stored only if the reply echoes the request
                             // fields exactly. Otherwise eipSessionHandle keeps its earlier value,
                             // which is 0 after Load, and no error flag is set.
-                            if (header.Command.Equals((ushort)0x0065) && header.Length.Equals(4) && header.Status.Equals(0) && header.SenderContext.Equals(0) && header.Options.Equals(0) && SessionCommandSpecificData.ProtocolVersion.Equals(1) && SessionCommandSpecificData.OptionFlags.Equals(0))
+                            if (header.Command.Equals((ushort)EncapsulationCommands.RegisterSession) && header.Length.Equals(4) && header.Status.Equals(0) && header.SenderContext.Equals(0) && header.Options.Equals(0) && SessionCommandSpecificData.ProtocolVersion.Equals(1) && SessionCommandSpecificData.OptionFlags.Equals(0))
                             {
                                 eipSessionHandle = header.SessionHandle;
                             }
@@ -427,7 +427,7 @@ namespace EIPDIOUtility
 
                 case EncapsulationCommands.UnRegisterSession:
                     {
-                        header.Command = 0x0066;
+                        header.Command = (ushort)EncapsulationCommands.UnRegisterSession;
                         header.Length = 0;
                         // Unregister closes whatever handle the last successful RegisterSession
                         // stored.
@@ -452,7 +452,7 @@ namespace EIPDIOUtility
                         // the payload there first. The command-specific data goes in front of the
                         // payload, then the header goes in front of both.
                         SendMsgBufer = Combine(RRSend, SendMsgBufer);
-                        header.Command = 0x006F;
+                        header.Command = (ushort)EncapsulationCommands.SendRRData;
                         // Length covers the command-specific data plus the payload, not the
                         // header. The ushort cast truncates anything above 65535.
                         header.Length = (ushort)SendMsgBufer.Length;
@@ -483,7 +483,7 @@ namespace EIPDIOUtility
                         RRSend.InterfaceHandle = 0;
                         RRSend.Timeout = 0x0400;
                         SendMsgBufer = Combine(RRSend, SendMsgBufer);
-                        header.Command = 0x0070;
+                        header.Command = (ushort)EncapsulationCommands.SendUnitData;
                         header.Length = (ushort)SendMsgBufer.Length;
                         header.SessionHandle = eipSessionHandle;
                         header.Status = 0;

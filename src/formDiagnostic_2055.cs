@@ -382,7 +382,7 @@ namespace EIPDIOUtility
                 default:
                     break;
                 case EncapsulationCommands.Nop://NOP
-                    mEncapsulationHeader.Command = 0x00;
+                    mEncapsulationHeader.Command = (UInt16)EncapsulationCommands.Nop;
                     mEncapsulationHeader.Length = 0;
                     mEncapsulationHeader.SessionHandle = 0;
                     mEncapsulationHeader.Status = 0;
@@ -405,7 +405,7 @@ namespace EIPDIOUtility
                     mSessionCommandSpecific.ProtocolVersion = 0x01;
                     mSessionCommandSpecific.OptionFlags = 0x00;
 
-                    mEncapsulationHeader.Command = 0x65;
+                    mEncapsulationHeader.Command = (UInt16)EncapsulationCommands.RegisterSession;
                     mEncapsulationHeader.Length = 0x04;
                     mEncapsulationHeader.SessionHandle = 0;
                     mEncapsulationHeader.Status = 0;
@@ -428,7 +428,7 @@ namespace EIPDIOUtility
                         // The session handle is stored only when every echoed field matches the
                         // request; otherwise it keeps its earlier value (0 after load) and eipEx
                         // stays unset.
-                        if (mEncapsulationHeader.Command == 0x65 && mEncapsulationHeader.Length == 0x04 && mEncapsulationHeader.Status == 0x00 && mEncapsulationHeader.SenderContext == 0x00 && mEncapsulationHeader.Options == 0x00 && mSessionCommandSpecific.ProtocolVersion == 0x01 && mSessionCommandSpecific.OptionFlags == 0x00)
+                        if (mEncapsulationHeader.Command == (UInt16)EncapsulationCommands.RegisterSession && mEncapsulationHeader.Length == 0x04 && mEncapsulationHeader.Status == 0x00 && mEncapsulationHeader.SenderContext == 0x00 && mEncapsulationHeader.Options == 0x00 && mSessionCommandSpecific.ProtocolVersion == 0x01 && mSessionCommandSpecific.OptionFlags == 0x00)
                         {
                             eipSessionHandle = mEncapsulationHeader.SessionHandle;
                         }
@@ -442,7 +442,7 @@ namespace EIPDIOUtility
                     }
                     break;
                 case EncapsulationCommands.UnRegisterSession: // UnRegisterSession
-                    mEncapsulationHeader.Command = 0x66;
+                    mEncapsulationHeader.Command = (UInt16)EncapsulationCommands.UnRegisterSession;
                     mEncapsulationHeader.Length = 0;
                     // UnRegisterSession has to carry the handle returned by RegisterSession; no
                     // reply is read.
@@ -469,7 +469,7 @@ namespace EIPDIOUtility
                     mCommandSpecific.Timeout = 1024;
                     SendMsgBufer = Combine(mCommandSpecific, SendMsgBufer);
 
-                    mEncapsulationHeader.Command = 0x6F;
+                    mEncapsulationHeader.Command = (UInt16)EncapsulationCommands.SendRRData;
                     // Length is the size of everything after the header; a cast to UInt16 means a
                     // body over 65535 bytes would wrap.
                     mEncapsulationHeader.Length = (UInt16)SendMsgBufer.Length;
@@ -500,7 +500,7 @@ namespace EIPDIOUtility
 
                     // Built the same way as SendRRData but with command 0x70; the reply is left
                     // unparsed in ReceiveMsgBufer.
-                    mEncapsulationHeader.Command = 0x70;
+                    mEncapsulationHeader.Command = (UInt16)EncapsulationCommands.SendUnitData;
                     mEncapsulationHeader.Length = (UInt16)SendMsgBufer.Length;
                     mEncapsulationHeader.SessionHandle = eipSessionHandle;
                     mEncapsulationHeader.Status = 0;

@@ -100,7 +100,7 @@ namespace EIPDIOUtility
                         commandSpecificDataResponse.GetType());
                     ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(commandSpecificDataResponse));
                     // To Confirm whether the SendUnitData response sent from Target to Originator is OK
-                    if (encapsulationHeaderResponse.Command != 0x0070 ||
+                    if (encapsulationHeaderResponse.Command != (UInt16)EncapsulationCommands.SendUnitData ||
                         encapsulationHeaderResponse.SessionHandle != eipSessionHandle ||
                         encapsulationHeaderResponse.Status != 0 ||
                         encapsulationHeaderResponse.SenderContext != SenderContext ||
@@ -535,7 +535,7 @@ namespace EIPDIOUtility
             commandSpecificDataResponse = (CommandSpecificData)BytesToStruct(ReceiveMsgBufer, commandSpecificDataResponse.GetType());
             ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(commandSpecificDataResponse));
             //judge whether the respond packet is error
-            if (encapsulationHeaderResponse.Command != 0x006F ||
+            if (encapsulationHeaderResponse.Command != (UInt16)EncapsulationCommands.SendRRData ||
                 encapsulationHeaderResponse.SessionHandle != eipSessionHandle ||
                 encapsulationHeaderResponse.Status != 0 ||
                 encapsulationHeaderResponse.SenderContext != SenderContext ||
@@ -719,7 +719,7 @@ namespace EIPDIOUtility
                         commandSpecificDataResponse.GetType());
                     ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(commandSpecificDataResponse));
 
-                    if (encapsulationHeaderResponse.Command != 0x006F ||
+                    if (encapsulationHeaderResponse.Command != (UInt16)EncapsulationCommands.SendRRData ||
                         encapsulationHeaderResponse.SessionHandle != eipSessionHandle ||
                         encapsulationHeaderResponse.Status != 0 ||
                         encapsulationHeaderResponse.SenderContext != SenderContext ||
@@ -919,7 +919,7 @@ namespace EIPDIOUtility
             ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(encapsulationHeaderResponse));
             commandSpecificDataResponse = (CommandSpecificData)BytesToStruct(ReceiveMsgBufer, commandSpecificDataResponse.GetType());
             ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(commandSpecificDataResponse));
-            if (encapsulationHeaderResponse.Command != 0x006F ||
+            if (encapsulationHeaderResponse.Command != (UInt16)EncapsulationCommands.SendRRData ||
                 encapsulationHeaderResponse.SessionHandle != eipSessionHandle ||
                 encapsulationHeaderResponse.Status != 0 ||
                 encapsulationHeaderResponse.SenderContext != SenderContext ||
