@@ -218,11 +218,10 @@ namespace EIPDIOUtility
             }
             catch (SocketException exception)
             {
-                // Error code 0x2733 is the Winsock "would block" code (10035), which a
-                // non-blocking Connect raises while the handshake is still in progress. Any other
-                // socket error is a real failure, so the socket is closed and the exception is
-                // rethrown.
-                if (exception.ErrorCode != 0x2733)
+                // WouldBlock is the code that a non-blocking Connect raises while the handshake
+                // is still in progress. Any other socket error is a real failure, so the socket is
+                // closed and the exception is rethrown.
+                if (exception.ErrorCode != (int)SocketError.WouldBlock)
                 {
                     socket.Close();
                     throw;

@@ -232,8 +232,7 @@ namespace EIPDIOUtility
             }
             catch (SocketException se)
             {
-                // 10035 == WSAEWOULDBLOCK
-                if (se.ErrorCode != 10035)
+                if (se.ErrorCode != (int)SocketError.WouldBlock)
                 {
                     mSocket.Close(); throw; // if it is any other error, terminate
                 }

@@ -239,7 +239,7 @@ namespace EIPDIOUtility
             catch (SocketException ex)
             {
                 //If the error is not WSAEWOULDBLOCK, an error occurs.
-                if (ex.ErrorCode != 10035) //#define WSAEWOULDBLOCK       10035L
+                if (ex.ErrorCode != (int)SocketError.WouldBlock)
                 {
                     //Disconnect the socket if needed.
                     socket.Close();

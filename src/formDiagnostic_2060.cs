@@ -44,11 +44,11 @@ namespace EIPDIOUtility
 
             catch (SocketException ex)
             {
-                // 10035 is the Winsock code for a non-blocking operation that could not finish at
+                // WouldBlock is the code for a non-blocking operation that could not finish at
                 // once, which is the normal result of Connect on a non-blocking socket. Any other
                 // error code means the connect really failed, so the socket is closed and the
                 // exception is passed on.
-                if (ex.ErrorCode != 10035)
+                if (ex.ErrorCode != (int)SocketError.WouldBlock)
                 {
                     sock.Close();
                     throw;
