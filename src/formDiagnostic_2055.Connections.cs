@@ -246,7 +246,7 @@ namespace EIPDIOUtility
         {
             UInt16 itemCount = 0;
             Int32 ioDataLen;
-            UInt32 readyonNetworkConnectionID = 0;
+            UInt32 connectionID = 0;
             CommonPacketFormat addressCommonPacket = new CommonPacketFormat();
             CommonPacketFormat dataCommonPacket = new CommonPacketFormat();
             UInt16 seqCount = 0;
@@ -265,8 +265,8 @@ namespace EIPDIOUtility
                 addressCommonPacket = (CommonPacketFormat)(BytesToStruct(ReceiveMsgBufer, addressCommonPacket.GetType()));
                 ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(addressCommonPacket));
 
-                readyonNetworkConnectionID = (UInt32)(BytesToStruct(ReceiveMsgBufer, readyonNetworkConnectionID.GetType()));
-                ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(readyonNetworkConnectionID));
+                connectionID = (UInt32)(BytesToStruct(ReceiveMsgBufer, connectionID.GetType()));
+                ReceiveMsgBufer = Separate(ReceiveMsgBufer, Marshal.SizeOf(connectionID));
 
                 // The module's sequence number overwrites eipSequenceNumber, so the next output
                 // frame increments from the value last received.
@@ -282,7 +282,7 @@ namespace EIPDIOUtility
                 tbxInputCount.Text = seqCount.ToString("D");
 
                 tbxCommonPacket.Text = "";
-                ShowCommonPacketMessage(tbxCommonPacket, itemCount, addressCommonPacket, readyonNetworkConnectionID, eipSequenceNumber, dataCommonPacket, seqCount);
+                ShowCommonPacketMessage(tbxCommonPacket, itemCount, addressCommonPacket, connectionID, eipSequenceNumber, dataCommonPacket, seqCount);
 
                 // The data item length includes the 2-byte sequence count already consumed; what
                 // remains is the input data.

@@ -194,19 +194,19 @@ namespace EIPDIOUtility
                     eipRunIdleHandler = 0x01; // to conform the status of the module
                     // Note the 0x01 value insert between the sequence number and connection data
                     SendMsgBufer = Combine(eipO2TNetworkConnectionID, eipSequenceNumber);
-                    dataCP.TypeID = 0x8002;
-                    dataCP.Length = (ushort)SendMsgBufer.Length;
+                    addressCP.TypeID = 0x8002;
+                    addressCP.Length = (ushort)SendMsgBufer.Length;
 
-                    SendMsgBufer = Combine(dataCP, SendMsgBufer);
+                    SendMsgBufer = Combine(addressCP, SendMsgBufer);
 
-                    addressCP.TypeID = 0xB1;
+                    dataCP.TypeID = 0xB1;
                     // The length is the user's output size plus 6 bytes for the sequence count and
                     // the run/idle value. Int32.Parse throws if the box does not hold a number.
-                    addressCP.Length = (ushort)(Int32.Parse(tbxOutputSize.Text, System.Globalization.NumberStyles.Number) + 6);
+                    dataCP.Length = (ushort)(Int32.Parse(tbxOutputSize.Text, System.Globalization.NumberStyles.Number) + 6);
 
                     // Combine with the buffer first appends, so from here on fields go after the
-                    // data item instead of in front of it.
-                    SendMsgBufer = Combine(SendMsgBufer, addressCP);
+                    // address item instead of in front of it.
+                    SendMsgBufer = Combine(SendMsgBufer, dataCP);
 
                     SendMsgBufer = Combine(SendMsgBufer, eipSequenceCount);
                     SendMsgBufer = Combine(SendMsgBufer, eipRunIdleHandler);
