@@ -365,7 +365,7 @@ namespace EIPDIOUtility
                         mEncapsulationHeader.Status = 0x00;
                         mEncapsulationHeader.SenderContext = 0x00;
                         mEncapsulationHeader.Options = 0x00;
-                        mSendMsgBufer = StructToBytes((object)mEncapsulationHeader);
+                        mSendMsgBufer = StructToBytes(mEncapsulationHeader);
                     }
                     break;
                 case EncapsulationCommands.ListIdentity:
@@ -376,7 +376,7 @@ namespace EIPDIOUtility
                         mEncapsulationHeader.Status = 0x00;
                         mEncapsulationHeader.SenderContext = 0x00;
                         mEncapsulationHeader.Options = 0x00;
-                        mSendMsgBufer = StructToBytes((object)mEncapsulationHeader);
+                        mSendMsgBufer = StructToBytes(mEncapsulationHeader);
                     }
                     break;
                 case EncapsulationCommands.RegisterSession:
@@ -391,7 +391,7 @@ namespace EIPDIOUtility
                         mEncapsulationHeader.Status = 0x00;
                         mEncapsulationHeader.SenderContext = 0x00;
                         mEncapsulationHeader.Options = 0x00;
-                        mSendMsgBufer = Combine((object)mEncapsulationHeader, (object)mSessionCommandSpecificData);
+                        mSendMsgBufer = Combine(mEncapsulationHeader, mSessionCommandSpecificData);
                     }
                     break;
                 case EncapsulationCommands.UnRegisterSession:
@@ -404,7 +404,7 @@ namespace EIPDIOUtility
                         mEncapsulationHeader.Status = 0x00;
                         mEncapsulationHeader.SenderContext = 0x00;
                         mEncapsulationHeader.Options = 0x00;
-                        mSendMsgBufer = StructToBytes((object)mEncapsulationHeader);
+                        mSendMsgBufer = StructToBytes(mEncapsulationHeader);
                     }
                     break;
                 case EncapsulationCommands.SendRRData:
@@ -420,7 +420,7 @@ namespace EIPDIOUtility
                         switch (data[0])
                         {
                             case 0x32:
-                                mSendMsgBufer = Combine((object)mDataCommonPacketFormat, data);
+                                mSendMsgBufer = Combine(mDataCommonPacketFormat, data);
                                 break;
                             case 0x33:
                             case 0x99:
@@ -429,26 +429,26 @@ namespace EIPDIOUtility
                                 // other copy is left untouched.
                                 if (mConfigureData_2042.EIPInputLength == 0x02)
                                 {
-                                    Byte[] buf = StructToBytes((object)mConfigureData_2042);
+                                    Byte[] buf = StructToBytes(mConfigureData_2042);
                                     // The checksum covers every byte but the trailing Crc16 field
                                     // (76 - 2 = 74). It must be stored before the struct is
                                     // serialized below, or the previous value goes out.
                                     mConfigureData_2042.Crc16 = mCrc16.Start(buf, 0, Marshal.SizeOf(mConfigureData_2042) - 2);
                                     mDataCommonPacketFormat.Length += Convert.ToUInt16(Marshal.SizeOf(mConfigureData_2042));
-                                    mSendMsgBufer = Combine(data, (object)mConfigureData_2042);
-                                    mSendMsgBufer = Combine((object)mDataCommonPacketFormat, mSendMsgBufer);
+                                    mSendMsgBufer = Combine(data, mConfigureData_2042);
+                                    mSendMsgBufer = Combine(mDataCommonPacketFormat, mSendMsgBufer);
                                 }
                                 else
                                 {
-                                    Byte[] buf = StructToBytes((object)mConfigureData);
+                                    Byte[] buf = StructToBytes(mConfigureData);
                                     mConfigureData.Crc16 = mCrc16.Start(buf, 0, Marshal.SizeOf(mConfigureData) - 2);
                                     mDataCommonPacketFormat.Length += Convert.ToUInt16(Marshal.SizeOf(mConfigureData));
-                                    mSendMsgBufer = Combine(data, (object)mConfigureData);
-                                    mSendMsgBufer = Combine((object)mDataCommonPacketFormat, mSendMsgBufer);
+                                    mSendMsgBufer = Combine(data, mConfigureData);
+                                    mSendMsgBufer = Combine(mDataCommonPacketFormat, mSendMsgBufer);
                                 }
                                 break;
                             default:
-                                mSendMsgBufer = Combine((object)mDataCommonPacketFormat, data);
+                                mSendMsgBufer = Combine(mDataCommonPacketFormat, data);
                                 break;
                         }
                         // From here the packet is built back to front, each step prepending its
@@ -456,14 +456,14 @@ namespace EIPDIOUtility
                         // address item, data item.
                         mAdressCommonPacketFormat.TypeID = 0x00;
                         mAdressCommonPacketFormat.Length = 0x00;
-                        mSendMsgBufer = Combine((object)mAdressCommonPacketFormat, mSendMsgBufer);
+                        mSendMsgBufer = Combine(mAdressCommonPacketFormat, mSendMsgBufer);
                         // Two items: the empty address item and the 0xB2 data item.
                         mItemCount = 0x02;
-                        mSendMsgBufer = Combine((object)mItemCount, mSendMsgBufer);
+                        mSendMsgBufer = Combine(mItemCount, mSendMsgBufer);
                         mCommandSpecificData.InterfaceHandle = 0x00;
                         // 0x400 = 1024.
                         mCommandSpecificData.Timeout = 0x400;
-                        mSendMsgBufer = Combine((object)mCommandSpecificData, mSendMsgBufer);
+                        mSendMsgBufer = Combine(mCommandSpecificData, mSendMsgBufer);
                         mEncapsulationHeader.Command = (ushort)EncapsulationCommands.SendRRData;
                         // Length counts everything after the 24-byte header. With 8 bytes of data
                         // and a configuration block: 4 + 8 + 76 for the data item, + 4 address
@@ -473,7 +473,7 @@ namespace EIPDIOUtility
                         mEncapsulationHeader.Status = 0x00;
                         mEncapsulationHeader.SenderContext = mSenderContext;
                         mEncapsulationHeader.Options = 0x00;
-                        mSendMsgBufer = Combine((object)mEncapsulationHeader, mSendMsgBufer);
+                        mSendMsgBufer = Combine(mEncapsulationHeader, mSendMsgBufer);
                     }
                     break;
                 case EncapsulationCommands.SendUnitData:
@@ -482,14 +482,14 @@ namespace EIPDIOUtility
                         mCommandSpecificData.Timeout = 0x400;
                         // Data is placed straight after the command specific data, so the caller
                         // supplies the item count and items.
-                        mSendMsgBufer = Combine((object)mCommandSpecificData, data);
+                        mSendMsgBufer = Combine(mCommandSpecificData, data);
                         mEncapsulationHeader.Command = (ushort)EncapsulationCommands.SendUnitData;
                         mEncapsulationHeader.Length = Convert.ToUInt16(mSendMsgBufer.Length);
                         mEncapsulationHeader.SessionHandle = mSessionHandle;
                         mEncapsulationHeader.Status = 0x00;
                         mEncapsulationHeader.SenderContext = mSenderContext;
                         mEncapsulationHeader.Options = 0x00;
-                        mSendMsgBufer = Combine((object)mEncapsulationHeader, mSendMsgBufer);
+                        mSendMsgBufer = Combine(mEncapsulationHeader, mSendMsgBufer);
                     }
                     break;
             }

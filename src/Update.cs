@@ -71,7 +71,7 @@ namespace EIPDIOUtility
                 // The flashing tool is expected in the same folder as this application's
                 // executable.
                 ProcessStartInfo startInfo = new ProcessStartInfo(System.Windows.Forms.Application.StartupPath + "\\eflash.exe");
-                startInfo.Arguments = ("-i " + tbIP0.Text.ToString() + "." + tbIP1.Text.ToString() + "." + tbIP2.Text.ToString() + "." + tbIP3.Text.ToString() + " -m " + tbMAC0.Text.ToString() + "." + tbMAC1.Text.ToString() + "." + tbMAC2.Text.ToString() + "." + tbMAC3.Text.ToString() + "." + tbMAC4.Text.ToString() + "." + tbMAC5.Text.ToString() + " \"" + tbFileDialog.Text.ToString() + "\"");
+                startInfo.Arguments = ("-i " + tbIP0.Text + "." + tbIP1.Text + "." + tbIP2.Text + "." + tbIP3.Text + " -m " + tbMAC0.Text + "." + tbMAC1.Text + "." + tbMAC2.Text + "." + tbMAC3.Text + "." + tbMAC4.Text + "." + tbMAC5.Text + " \"" + tbFileDialog.Text + "\"");
 
                 // Start does not wait for the flasher to finish. Disposing the Process object
                 // releases only its handle, not the started program.

@@ -579,7 +579,6 @@ namespace EIPDIOUtility
             String date = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData_2042.Year.ToString() + "/" + mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData_2042.Month.ToString() + "/" + mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData_2042.Day.ToString();
             String mMajorRevision = mMainForm.mEipEncapsulationPack.mListIdentityData.MajorRevision.ToString();
             String mMinorRevision = mMainForm.mEipEncapsulationPack.mListIdentityData.MinorRevision.ToString();
-            ASCIIEncoding ascii = new ASCIIEncoding();
             
             outDataTable = new DataTable();
             inDataTable = new DataTable();

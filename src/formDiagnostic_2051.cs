@@ -568,8 +568,6 @@ namespace EIPDIOUtility
             string FW_MajorRevision = mMainForm.mEipEncapsulationPack.mListIdentityData.MajorRevision.ToString();
             string FW_MinorRevision = mMainForm.mEipEncapsulationPack.mListIdentityData.MinorRevision.ToString();
 
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-
             outDataTable = new DataTable();
             inDataTable = new DataTable();
             requestTable = new DataTable();
@@ -681,8 +679,6 @@ namespace EIPDIOUtility
 
                 }
             }
-
-            String pow_ff = Convert.ToString(mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.PWR_On_Value, 16);
 
             //Ethernet/IP MODE SET
             if (mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.ByteOrder == 1)

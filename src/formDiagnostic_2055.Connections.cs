@@ -46,7 +46,7 @@ namespace EIPDIOUtility
                     // header.
                     addressCommonPacket.Length = 4;
                     SendMsgBufer = Combine(addressCommonPacket, SendMsgBufer);
-                    itemCount = (UInt16)2;
+                    itemCount = 2;
                     SendMsgBufer = Combine(itemCount, SendMsgBufer);
                     SendEncapsulation(EncapsulationCommands.SendUnitData);
 
@@ -98,8 +98,8 @@ namespace EIPDIOUtility
                             || (encapsulationHeader.SessionHandle != eipSessionHandle)
                             || (encapsulationHeader.Status != (UInt32)GeneralStatusCode.Success)
                             || (encapsulationHeader.SenderContext != SenderContext)
-                            || (encapsulationHeader.Options != (UInt32)0)
-                            || (commandSpecificData.InterfaceHandle != (UInt16)0))
+                            || (encapsulationHeader.Options != 0)
+                            || (commandSpecificData.InterfaceHandle != 0))
                     {
                         tBStatus.Text += "\r\nResponse SendUnitData Error.";
                         return;
@@ -196,7 +196,7 @@ namespace EIPDIOUtility
                     SendMsgBufer = Combine(SendMsgBufer, eipSequenceCount);
                     SendMsgBufer = Combine(SendMsgBufer, eipRunIdleHandler);
                     SendMsgBufer = Combine(SendMsgBufer, eipConnectionData);
-                    itemCount = (UInt16)2;
+                    itemCount = 2;
                     // The item count is the only field prepended here, so it ends up first.
                     SendMsgBufer = Combine(itemCount, SendMsgBufer);
                     // Cyclic I/O goes over UDP with no encapsulation header; a send failure here
@@ -254,7 +254,7 @@ namespace EIPDIOUtility
             // A fresh 65535-byte buffer holds the largest possible UDP payload, so ReceiveFrom
             // cannot fail because the datagram is too big.
             ReceiveMsgBufer = new Byte[65535];
-            EndPoint ep = (EndPoint)eipIPEndPointUdp;
+            EndPoint ep = eipIPEndPointUdp;
             try
             {
                 eipSocketUdp.ReceiveFrom(ReceiveMsgBufer, ref ep);
@@ -516,7 +516,7 @@ namespace EIPDIOUtility
             // data item.
             SendMsgBufer = Combine(noAddressCommonPacket, SendMsgBufer);
 
-            itemCount = (UInt16)2;
+            itemCount = 2;
             SendMsgBufer = Combine(itemCount, SendMsgBufer);
 
             SendEncapsulation(EncapsulationCommands.SendRRData);
@@ -538,8 +538,8 @@ namespace EIPDIOUtility
                 || (encapsulationHeader.SessionHandle != eipSessionHandle)
                 || (encapsulationHeader.Status != (UInt32)GeneralStatusCode.Success)
                 || (encapsulationHeader.SenderContext != SenderContext)
-                || (encapsulationHeader.Options != (UInt32)0)
-                || (commandSpecificData.InterfaceHandle != (UInt16)0))
+                || (encapsulationHeader.Options != 0)
+                || (commandSpecificData.InterfaceHandle != 0))
             {
                 System.Windows.Forms.MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 eipSocketTcp.Close();
@@ -664,7 +664,7 @@ namespace EIPDIOUtility
                     noAddressCommonPacket.Length = 0;
                     SendMsgBufer = Combine(noAddressCommonPacket, SendMsgBufer);
 
-                    itemCount = (UInt16)2;
+                    itemCount = 2;
                     SendMsgBufer = Combine(itemCount, SendMsgBufer);
 
                     SendEncapsulation(EncapsulationCommands.SendRRData);
@@ -684,8 +684,8 @@ namespace EIPDIOUtility
                         || (encapsulationHeader.SessionHandle != eipSessionHandle)
                         || (encapsulationHeader.Status != (UInt32)GeneralStatusCode.Success)
                         || (encapsulationHeader.SenderContext != SenderContext)
-                        || (encapsulationHeader.Options != (UInt32)0)
-                        || (commandSpecificData.InterfaceHandle != (UInt16)0))
+                        || (encapsulationHeader.Options != 0)
+                        || (commandSpecificData.InterfaceHandle != 0))
                     {
                         DisConnectBPR = false;
                         System.Windows.Forms.MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -855,7 +855,7 @@ namespace EIPDIOUtility
             noAddressCommonPacket.TypeID = (UInt16)CommonPacketFormat.CommonPacketItemIDNumber.NullAddressItem;
             noAddressCommonPacket.Length = 0;
             SendMsgBufer = Combine(noAddressCommonPacket, SendMsgBufer);
-            itemCount = (UInt16)2;
+            itemCount = 2;
             SendMsgBufer = Combine(itemCount, SendMsgBufer);
 
             SendEncapsulation(EncapsulationCommands.SendRRData);
@@ -875,8 +875,8 @@ namespace EIPDIOUtility
                 || (encapsulationHeader.SessionHandle != eipSessionHandle)
                 || (encapsulationHeader.Status != (UInt32)GeneralStatusCode.Success)
                 || (encapsulationHeader.SenderContext != SenderContext)
-                || (encapsulationHeader.Options != (UInt32)0)
-                || (commandSpecificData.InterfaceHandle != (UInt16)0))
+                || (encapsulationHeader.Options != 0)
+                || (commandSpecificData.InterfaceHandle != 0))
             {
                 System.Windows.Forms.MessageBox.Show("Response Encapsulation Header Error", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 eipSocketTcp.Close();

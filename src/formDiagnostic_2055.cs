@@ -597,8 +597,6 @@ namespace EIPDIOUtility
             string tmpV2 = mMainForm.mEipEncapsulationPack.mListIdentityData.MinorRevision.ToString();
 
 
-                ASCIIEncoding mASCIIEncoding = new ASCIIEncoding();
-
             outDataTable = new DataTable();
             inDataTable = new DataTable();
             requestTable = new DataTable();

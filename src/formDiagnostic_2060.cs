@@ -555,8 +555,6 @@ namespace EIPDIOUtility
             string MajorR = mMainForm.mEipEncapsulationPack.mListIdentityData.MajorRevision.ToString();
             string MinorR = mMainForm.mEipEncapsulationPack.mListIdentityData.MinorRevision.ToString();
 
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-
 
             outDataTable = new DataTable();
             inDataTable = new DataTable();
