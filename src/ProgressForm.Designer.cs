@@ -32,11 +32,11 @@ namespace EIPDIOUtility
             this.pBar.AccessibleRole = AccessibleRole.ProgressBar;
             this.pBar.Location = new Point(12, 3);
             this.pBar.Name = "pBar";
-            this.pBar.Size = new Size(0x142, 0x17);
+            this.pBar.Size = new Size(322, 23);
             this.pBar.TabIndex = 0;
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x15a, 0x22);
+            base.ClientSize = new Size(346, 34);
             base.Controls.Add(this.pBar);
             base.Icon = (Icon)resources.GetObject("$this.Icon");
             base.Name = "ProgressForm";

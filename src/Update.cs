@@ -18,26 +18,26 @@ namespace EIPDIOUtility
             // Defaults shown before Load. Each octet allows up to three decimal digits and each
             // MAC byte two hex digits.
             tbIP0.Text = "192";
-            tbIP0.MaxLength = 0x3;
+            tbIP0.MaxLength = 3;
             tbIP1.Text = "168";
-            tbIP1.MaxLength = 0x3;
+            tbIP1.MaxLength = 3;
             tbIP2.Text = "255";
-            tbIP2.MaxLength = 0x3;
+            tbIP2.MaxLength = 3;
             tbIP3.Text = "1";
-            tbIP3.MaxLength = 0x3;
+            tbIP3.MaxLength = 3;
 
             tbMAC0.Text = "00";
-            tbMAC0.MaxLength = 0x2;
+            tbMAC0.MaxLength = 2;
             tbMAC1.Text = "0D";
-            tbMAC1.MaxLength = 0x2;
+            tbMAC1.MaxLength = 2;
             tbMAC2.Text = "E0";
-            tbMAC2.MaxLength = 0x2;
+            tbMAC2.MaxLength = 2;
             tbMAC3.Text = "FF";
-            tbMAC3.MaxLength = 0x2;
+            tbMAC3.MaxLength = 2;
             tbMAC4.Text = "FF";
-            tbMAC4.MaxLength = 0x2;
+            tbMAC4.MaxLength = 2;
             tbMAC5.Text = "FF";
-            tbMAC5.MaxLength = 0x2;
+            tbMAC5.MaxLength = 2;
         }
 
         private void Programmer_Load(object sender, EventArgs e)
@@ -46,12 +46,12 @@ namespace EIPDIOUtility
             {
                 // Any exception while reading the six MAC bytes lands in the catch below. The
                 // boxes then keep the constructor defaults, and the dialog is closed.
-                tbMAC0.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[0x0].ToString("X2");
-                tbMAC1.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[0x1].ToString("X2");
-                tbMAC2.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[0x2].ToString("X2");
-                tbMAC3.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[0x3].ToString("X2");
-                tbMAC4.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[0x4].ToString("X2");
-                tbMAC5.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[0x5].ToString("X2");
+                tbMAC0.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[0].ToString("X2");
+                tbMAC1.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[1].ToString("X2");
+                tbMAC2.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[2].ToString("X2");
+                tbMAC3.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[3].ToString("X2");
+                tbMAC4.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[4].ToString("X2");
+                tbMAC5.Text = mMainForm.mTcpSocketHoster.tcpEipEncapsulationPack.mConfigureData.Mac[5].ToString("X2");
             }
             catch
             {

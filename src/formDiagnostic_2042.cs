@@ -228,7 +228,7 @@ namespace EIPDIOUtility
                 }
                 // Poll takes microseconds, so the millisecond timeout is multiplied by 1000. For
                 // example, 3000 ms becomes 3,000,000 µs.
-                int microSeconds = timeoutMs * 0x3e8;
+                int microSeconds = timeoutMs * 1000;
                 
                 // The socket becomes writable once the TCP handshake completes. If that does not
                 // happen within the timeout, the connect attempt is abandoned and the socket is

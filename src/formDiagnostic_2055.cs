@@ -610,7 +610,7 @@ namespace EIPDIOUtility
             // Session handle.
             eipSessionHandle = 0;
             // SenderContext.
-            SenderContext = 18364758544493064720; // 0xFEDCBA9876543210
+            SenderContext = 0xFEDCBA9876543210;
             // Sequence count.
             eipSequenceCount = 0;
             // Sequence number.
