@@ -6,7 +6,7 @@ using Xunit;
 namespace EIPDIOUtility.Tests
 {
     /// <summary>
-    /// Job 5: Class 1 I/O on the 2055 and 2060 forms, opened and ended by their buttons, sent by
+    /// Class 1 I/O on the 2055 and 2060 forms, opened and ended by their buttons, sent by
     /// timerSystem and read by timerReceive.
     /// </summary>
     public class CyclicConnectionTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace EIPDIOUtility.Tests
 {
     /// <summary>
-    /// Job 7: the firmware download dialog as MainForm opens it; job 8: the reboot progress dialog.
+    /// The firmware download dialog as MainForm opens it, and the reboot progress dialog.
     /// </summary>
     public class DownloadDialogTests
     {

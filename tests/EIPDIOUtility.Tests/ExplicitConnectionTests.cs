@@ -6,7 +6,7 @@ using Xunit;
 namespace EIPDIOUtility.Tests
 {
     /// <summary>
-    /// Job 4: the Class 3 buttons and the poll of timerSystem on the 2055 and 2060 forms.
+    /// The Class 3 buttons and the poll of timerSystem on the 2055 and 2060 forms.
     /// </summary>
     public class ExplicitConnectionTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace EIPDIOUtility.Tests
 {
     /// <summary>
-    /// Jobs 2, 3 and 6: Connect on MainForm finds and reads the module, opens the form of its
+    /// Connect on MainForm finds and reads the module, opens the form of its
     /// model, whose Load shows the stored settings; closing it ends cleanly.
     /// </summary>
     public class ReadAndViewTests
